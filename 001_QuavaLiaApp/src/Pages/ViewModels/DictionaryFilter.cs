@@ -1,0 +1,8 @@
+namespace QuavaLia.App.Pages.ViewModels;
+
+public enum DictionaryFilter
+{
+    All,
+    AutoAdded,
+    Manual,
+}

@@ -1,0 +1,7 @@
+namespace QuavaLia.App.Pages.ViewModels;
+
+public enum HistoryFilter
+{
+    All,
+    Dictation,
+}

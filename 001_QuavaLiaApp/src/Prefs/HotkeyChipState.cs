@@ -1,0 +1,17 @@
+namespace QuavaLia.App.Prefs;
+
+/// <summary>
+/// The five states a <see cref="HotkeyChip"/> can be in (VFP-4), reduced to pure data so the logic is
+/// unit-testable with no control instantiated (macos <c>HotkeyChip.State</c> + <c>label</c> + <c>display</c>,
+/// §6.21 #22). <paramref name="Text"/> is already final — the <c>HotkeyChip_*</c> string in the current
+/// language, formatted for the hotkey where it embeds one. The chip never SHOWS Recording: it shows the
+/// current hotkey / Unset, and enters recording when clicked, swapping in place.
+/// </summary>
+public sealed record HotkeyChipState(
+    string Text,          // VFP-4 P3: the chip shows the CURRENT hotkey (or "Set…"), never "Press…"
+    bool IsRecording,
+    bool IsUnset,
+    bool IsConflict,
+    bool CanClear,
+    string Tooltip,
+    bool IsShown);        // mirrors macos <c>HotkeyChip.display</c>: false when nothing is wired for this action (LLM hotkey OFF)

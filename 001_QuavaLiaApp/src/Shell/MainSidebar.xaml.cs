@@ -1,0 +1,25 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace QuavaLia.App.Shell;
+
+public partial class MainSidebar : UserControl
+{
+    // Logo area (36 + 8).
+    private const double LogoAndGaps = 44;
+
+    public MainSidebar()
+    {
+        InitializeComponent();
+
+        // Refit whenever the row or the badge changes size.
+        BrandRow.SizeChanged += (_, _) => FitBrandName();
+        BrandBadge.SizeChanged += (_, _) => FitBrandName();
+    }
+
+    private void FitBrandName()
+    {
+        BrandNameBox.MaxWidth = Math.Max(
+            0, BrandRow.ActualWidth - LogoAndGaps - BrandBadge.ActualWidth);
+    }
+}

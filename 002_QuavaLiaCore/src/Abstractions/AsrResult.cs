@@ -1,0 +1,6 @@
+namespace QuavaLia.Core.Abstractions;
+
+public sealed record AsrResult(string Text, AsrFailure Failure, string? ErrorMessage, int? ConnectMs)
+{
+    public bool IsPreempted => Failure == AsrFailure.Preempted;
+}

@@ -1,0 +1,7 @@
+namespace QuavaLia.Core.Abstractions;
+
+public interface ISoundCues
+{
+    void PlayStart();
+    void PlayStop();
+}

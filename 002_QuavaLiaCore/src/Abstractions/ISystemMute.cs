@@ -1,0 +1,8 @@
+namespace QuavaLia.Core.Abstractions;
+
+public interface ISystemMute
+{
+    void MuteOthers();
+    void Restore();
+    void RecoverFromCrash();
+}

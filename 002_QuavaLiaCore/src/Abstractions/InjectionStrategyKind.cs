@@ -1,0 +1,8 @@
+namespace QuavaLia.Core.Abstractions;
+
+public enum InjectionStrategyKind
+{
+    Clipboard,
+    Keystroke,
+    Uia,
+}

@@ -1,0 +1,8 @@
+namespace QuavaLia.Core.Storage;
+
+public enum AppearanceMode
+{
+    Light,
+    Dark,
+    System
+}

@@ -1,0 +1,10 @@
+namespace QuavaLia.Core.Text;
+
+public enum PhraseSaveResult
+{
+    Ok,
+    Empty,
+    TooLong,
+    Duplicate,
+    Full
+}

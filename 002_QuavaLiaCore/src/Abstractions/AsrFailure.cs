@@ -10,4 +10,10 @@ public enum AsrFailure
     Unauthorized = 4,
     Network = 5,
     Server = 6,
+    /// <summary>The relay reported an error it gave no known code for.</summary>
+    UplinkFailed = 7,
+    /// <summary>No definite failure: the same as <see cref="None"/>.</summary>
+    Unknown = None,
+    /// <summary>The quota wall's name for <see cref="QuotaExceeded"/>.</summary>
+    RateLimited = QuotaExceeded,
 }

@@ -292,7 +292,7 @@ public sealed class DictationCoordinator
             return;
         }
         var phase1 = await InjectForRunAsync(run, raw, ctx.Hwnd).ConfigureAwait(false);
-        if (phase1) run.CommittedText = InjectionRouter.Transform(raw, _d.Router.PlanFor(ctx.ExeName), leadingSpace: true);
+        if (phase1) run.CommittedText = InjectionRouter.Transform(raw, _d.Router.PlanFor(ctx.ExeName));
         UserKeyWatch? watch = phase1 ? new UserKeyWatch(_d.Keyboard) : null;
         try
         {
@@ -557,22 +557,22 @@ public sealed class DictationCoordinator
             : new LiveInjectSession(_d.Injector, _d.Foreground,
                 ctx.Hwnd != 0 ? ctx.Hwnd : _d.Foreground.CurrentHwnd(),
                 prefs.StripModalParticles,
-                waitBeforeFirstStep: token => timings.PrecedingDelivery.WaitAsync(token));
+                beforeInject: token => timings.PrecedingDelivery.WaitAsync(token));
 
         try
         {
             timings.Live = live;
             var request = new RefineRequest(
-                Transcript: raw,
-                Task: translate ? RefineTask.Translate : RefineTask.Polish,
-                PolishStyle: prefs.PolishStyle.ServerName(),
-                TranslateTarget: translate ? prefs.TranslateTarget.ZhName() : null,
-                ModeInstruction: _d.SceneModes.Resolve(prefs.CleanupMode, ctx.ExeName, ctx.WindowTitle),
-                ExeName: ctx.ExeName,
-                HotwordHints: dict.RefineHints,
-                FieldBefore: NullIfEmpty(field.Before),
-                FieldAfter: NullIfEmpty(field.After),
-                FieldSelected: NullIfEmpty(field.Selected));
+                RawText: raw,
+                Task: translate ? RefineTask.Translate : RefineTask.Dictate,
+                Style: prefs.PolishStyle.ServerName(),
+                TargetLang: translate ? prefs.TranslateTarget.ZhName() : null,
+                SceneMode: _d.SceneModes.Resolve(prefs.CleanupMode, ctx.ExeName, ctx.WindowTitle),
+                AppBundle: ctx.ExeName,
+                DictionaryHints: dict.RefineHints,
+                ContextBefore: NullIfEmpty(field.Before),
+                ContextAfter: NullIfEmpty(field.After),
+                SelectedText: NullIfEmpty(field.Selected));
 
             long t0 = _d.Time.GetTimestamp();
             var result = await _d.Refine.RefineAsync(request, live is null ? null : live.Advance).ConfigureAwait(false);
@@ -667,7 +667,7 @@ public sealed class DictationCoordinator
                 {
                     await timings.PrecedingDelivery.ConfigureAwait(false);
                     var swap = await _d.Injector.ReplaceWithCleanedAsync(
-                        raw, cleaned, ctx.Hwnd, checkAbort: () => watch.Touched).ConfigureAwait(false);
+                        raw, cleaned, ctx.Hwnd, userInterrupted: () => watch.Touched).ConfigureAwait(false);
                     if (swap == ReplaceOutcome.Abandoned)
                     {
                         KeepRawAfterAbandonedSwap(raw, cleaned, timings);
@@ -789,7 +789,7 @@ public sealed class DictationCoordinator
     private async Task<bool> InjectForRunAsync(PipelineRun run, string text, nint hwnd)
     {
         await run.PrecedingDelivery.ConfigureAwait(false);
-        return await _d.Injector.InjectAsync(text, leadingSpace: true, windowHint: hwnd).ConfigureAwait(false);
+        return await _d.Injector.InjectAsync(text, expectedHwnd: hwnd).ConfigureAwait(false);
     }
 
     private void WithPresentation(Action action)

@@ -465,7 +465,7 @@ public sealed class OpsApi
         if (json != null)
             req.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
-        using var resp = await _http.Json.SendAsync(req, ct).ConfigureAwait(false);
+        using var resp = await _http.Api.SendAsync(req, ct).ConfigureAwait(false);
         _http.Auth.Adopt(resp, token);
         var body = await resp.Content.ReadAsStringAsync(ct).ConfigureAwait(false);
         return resp.IsSuccessStatusCode

@@ -24,10 +24,28 @@ public sealed class OpsEndpoint(string? persistPath, TimeProvider? time = null)
 {
     public const string BackupHost = "203.0.113.10";
 
-    public static readonly Uri PrimaryBase = new("https://ops.example");
+    public static Uri PrimaryBase { get; private set; } = new("https://ops.example");
 
     /// <summary>备份端点(固定 IP)。</summary>
-    public static readonly Uri BackupBase = new("https://203.0.113.10");
+    public static Uri BackupBase { get; private set; } = new("https://203.0.113.10");
+
+    /// <summary>Reads the <c>KEY=VALUE</c> lines of the app's <c>config/.env</c> once at start:
+    /// <c>OPS_BASE_URL</c> and <c>OPS_BACKUP_URL</c> replace the primary and the backup base.</summary>
+    public static void LoadOverrides(string envFile)
+    {
+        if (!File.Exists(envFile)) return;
+        foreach (var line in File.ReadAllLines(envFile))
+        {
+            var eq = line.IndexOf('=');
+            if (eq <= 0 || line.TrimStart().StartsWith('#')) continue;
+            var value = line[(eq + 1)..].Trim().Trim('"');
+            switch (line[..eq].Trim())
+            {
+                case "OPS_BASE_URL": PrimaryBase = new Uri(value); break;
+                case "OPS_BACKUP_URL": BackupBase = new Uri(value); break;
+            }
+        }
+    }
 
     private const int FailThreshold = 2;
     private const int ServiceFailThreshold = 3;

@@ -11,7 +11,7 @@ namespace QuavaLia.Core.Net;
 /// 运维服务 HTTP 客户端:双端点 + 身份/版本头 + 证书钉扎 +
 /// 三档超时(普通 30s / 长连接永不超时 / 转写 1h)。
 /// </summary>
-public sealed class OpsHttp : IDisposable
+public sealed partial class OpsHttp : IDisposable
 {
     /// <summary>X-Platform 头的平台号。</summary>
     public const string Platform = "windows";
@@ -108,7 +108,7 @@ public sealed class OpsHttp : IDisposable
     {
         var builder = new UriBuilder(@base)
         {
-            Scheme = "wss",
+            Scheme = @base.Scheme == Uri.UriSchemeHttp ? "ws" : "wss",
             Path = path,
             Query = query ?? ""
         };

@@ -61,7 +61,7 @@ public sealed class OpsRefineClient : IRefineService
                 .ConfigureAwait(false);
             if (!await OpsHttp.IsOkAsync(resp).ConfigureAwait(false))
                 return new RefineResult("", await _http.ErrorAsync(resp, linked.Token).ConfigureAwait(false), null,
-                    _http.RetryAfterSecondsOf(resp));            // Retry-After
+                    _http.RetryAfterSecondsOf(resp)) { HttpStatus = (int)resp.StatusCode };            // Retry-After
             await using var stream = await resp.Content.ReadAsStreamAsync(linked.Token).ConfigureAwait(false);
             using var reader = new StreamReader(stream, Encoding.UTF8);
             var acc = new SseAccumulator();
@@ -69,7 +69,7 @@ public sealed class OpsRefineClient : IRefineService
             {
                 var line = await reader.ReadLineAsync(linked.Token).ConfigureAwait(false);
                 if (line is null) break;
-                if (acc.Feed(line)) onDelta(acc.Full);
+                if (acc.Feed(line)) onDelta?.Invoke(acc.Full);
             }
             return new RefineResult(acc.Result, AsrFailure.None);
         }

@@ -66,3 +66,9 @@ internal sealed class ClientWsConnection : IWsConnection
     public void Abort() => _ws.Abort();
     public void Dispose() { _ws.Dispose(); _sendGate.Dispose(); }
 }
+
+internal sealed partial class WsHandshakeException
+{
+    public WsHandshakeException(int statusCode, Exception inner)
+        : base($"WebSocket upgrade refused: HTTP {statusCode}", inner) => StatusCode = statusCode;
+}

@@ -66,7 +66,7 @@ public sealed class ClipboardRelay
         if (string.IsNullOrEmpty(deviceId)) return false;
         try
         {
-            await _api.UploadClipboardAsync(text, deviceId, ct).ConfigureAwait(false);
+            await _api.PutClipboardAsync(deviceId, text, ct).ConfigureAwait(false);
             lock (_lock) _lastSyncedContent = text;
             return true;
         }

@@ -103,7 +103,7 @@ public sealed class FileSendBatch
             return new FileSendOutcome(
                 toPlatform is "macos" or "windows"
                     ? TransferSendStatus.OverLanLimit
-                    : TransferSendStatus.TooLargeForDevice,
+                    : TransferSendStatus.TooLargeOpenPhone,
                 route, attempted, null);
         }
 

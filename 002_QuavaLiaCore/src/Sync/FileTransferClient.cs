@@ -112,6 +112,35 @@ public sealed class FileTransferClient
         }
     }
 
+    /// <summary>
+    /// Uploads one file to the relay for <paramref name="toDeviceId"/>. A file over
+    /// <see cref="OpsApi.TransferMaxBytes"/>, or one the relay refuses as too large, is <see cref="TransferSendStatus.TooLarge"/>.
+    /// </summary>
+    public async Task<TransferSendResult> SendAsync(string filePath, string toDeviceId, string toPlatform,
+        IProgress<double>? progress = null, CancellationToken ct = default)
+    {
+        var info = new FileInfo(filePath);
+        if (info.Length > OpsApi.TransferMaxBytes)
+            return new TransferSendResult(TransferSendStatus.TooLarge, null, null);
+        try
+        {
+            var id = await _api.UploadTransferAsync(filePath, info.Name, info.Length, MimeFor(info.Extension),
+                toDeviceId, _identity.Fingerprint, progress, ct).ConfigureAwait(false);
+            AppLog.App.Information("file transfer: sent {Bytes} bytes to a {Platform} device", info.Length, toPlatform);
+            return new TransferSendResult(TransferSendStatus.Sent, id, null);
+        }
+        catch (OpsException ex) when (ex.Status == 413)
+        {
+            return new TransferSendResult(TransferSendStatus.TooLarge, null, ex.ServerMessage);
+        }
+        catch (Exception ex) when (ex is OpsException or HttpRequestException or IOException or UnauthorizedAccessException
+                                   || ex is OperationCanceledException && !ct.IsCancellationRequested)
+        {
+            AppLog.App.Information("file transfer: upload failed {Error}", ex.GetType().Name);
+            return new TransferSendResult(TransferSendStatus.Failed, null, ex.Message);
+        }
+    }
+
     /// <summary>Move a temp file into <paramref name="dir"/>, never overwriting; returns the final path.</summary>
     public static string MoveIntoDirectory(string tmpPath, string dir, string filename)
     {

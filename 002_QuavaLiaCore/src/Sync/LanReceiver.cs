@@ -68,7 +68,7 @@ public sealed class LanReceiver
                 .ConfigureAwait(false);
             bool ok = response.Ok && response.FromDeviceId == from &&
                 ConsumeNonce(response.Nonce, response.ExpiresAt);
-            return ok ? LanVerdict.Accepted : LanVerdict.Rejected;
+            return ok ? LanVerdict.Ok : LanVerdict.Rejected;
         }
         catch (OpsException ex) when (ex.Status is 400 or 403)
         {

@@ -27,8 +27,8 @@ public sealed class InjectionRouter
     public static string Transform(string text, InjectionPlan plan, bool finalChunk = true)
     {
         var result = text;
-        if (plan.SingleLine) result = string.Join(" ", result.Split(["\r\n", "\n", "\r"], StringSplitOptions.None));
         if (plan.StripTrailingNewline && finalChunk) result = result.TrimEnd('\r', '\n');
+        if (plan.SingleLine) result = string.Join(" ", result.Split(["\r\n", "\n", "\r"], StringSplitOptions.None));
         return result;
     }
 }

@@ -106,7 +106,7 @@ public sealed class DictionaryStore : IDisposable
     {
         var parsed = DictionaryCsv.Parse(text);
         var existing = new HashSet<string>(Terms.Select(t => t.Term.ToLowerInvariant()));
-        var newTerms = parsed.Where(t => !existing.Contains(t.Term.ToLowerInvariant())).ToList();
+        var newTerms = parsed.Where(t => existing.Add(t.Term.ToLowerInvariant())).ToList();
         if (newTerms.Count > 0)
             Save(Terms.Concat(newTerms));
         return new ImportResult(newTerms.Count, parsed.Count - newTerms.Count);

@@ -81,8 +81,8 @@ public static class OpsServerApp
             lock (state.Gate)
             {
                 // Old tokens stay valid: a refresh racing other requests must not sign the user out.
-                return state.ByToken(Bearer(ctx)) is { } a
-                    ? Results.Json(new { accessToken = state.MintToken(a) })
+                return state.Refresh(Bearer(ctx)) is { } token
+                    ? Results.Json(new { accessToken = token })
                     : Err(401, "UNAUTHORIZED", "Please sign in again.");
             }
         });

@@ -26,6 +26,7 @@ public sealed class OpsState
     private readonly Dictionary<string, Account> _byEmail = new(StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, Account> _byToken = new(StringComparer.Ordinal);
     private readonly Dictionary<string, SentCode> _codes = new(StringComparer.OrdinalIgnoreCase);
+    private readonly HashSet<string> _expired = new(StringComparer.Ordinal), _revoked = new(StringComparer.Ordinal);
     internal readonly Dictionary<string, LanTicket> Tickets = new(StringComparer.Ordinal);
     internal readonly List<Transfer> Transfers = [];
     private readonly List<FeedbackEntry> _feedback = [];
@@ -61,6 +62,25 @@ public sealed class OpsState
             Roll(a);
             return a.RemainingChars;
         }
+    }
+
+    /// <summary>The API refuses <paramref name="token"/> with 401, as for an expired token; the refresh route still
+    /// renews it.</summary>
+    public void ExpireToken(string token)
+    {
+        lock (Gate) _expired.Add(token);
+    }
+
+    /// <summary><paramref name="token"/> is refused everywhere, the refresh route included.</summary>
+    public void RevokeToken(string token)
+    {
+        lock (Gate) _revoked.Add(token);
+    }
+
+    /// <summary>How many token refreshes the account of <paramref name="email"/> was granted or refused.</summary>
+    public int RefreshCount(string email)
+    {
+        lock (Gate) return _byEmail.TryGetValue(email.Trim(), out var a) ? a.Refreshes : 0;
     }
 
     /// <summary>Feedback received so far.</summary>
@@ -115,7 +135,16 @@ public sealed class OpsState
     }
 
     internal Account? ByToken(string? token) =>
-        token is { Length: > 0 } && _byToken.TryGetValue(token, out var a) ? a : null;
+        token is { Length: > 0 } && !_expired.Contains(token) && !_revoked.Contains(token)
+        && _byToken.TryGetValue(token, out var a) ? a : null;
+
+    /// <summary>A new token for a known one, expired or not; null for an unknown or revoked token.</summary>
+    internal string? Refresh(string? token)
+    {
+        if (token is not { Length: > 0 } || !_byToken.TryGetValue(token, out var a)) return null;
+        a.Refreshes++;
+        return _revoked.Contains(token) ? null : MintToken(a);
+    }
 
     // ── Quota and usage ─────────────────────────────────────────────────────
 
@@ -399,7 +428,7 @@ internal sealed class Account
     public required string Id, Email, Nickname, ReferralCode;
     public required DateTimeOffset CreatedAt;
     public string WeekStart = "", Today = "";
-    public int UsedChars, RemainingChars, TodayChars, DictationCount;
+    public int UsedChars, RemainingChars, TodayChars, DictationCount, Refreshes;
     public long TotalChars, DurationSec;
     public readonly HashSet<string> ActiveDays = [];
 

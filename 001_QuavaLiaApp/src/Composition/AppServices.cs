@@ -44,10 +44,11 @@ internal sealed class AppServices : IDisposable
         Secrets = new DpapiSecretStore();
         Identity = new DeviceIdentity();
         Startup = new StartupRegistration("QuavaLia", null);
-        Shell = new Shell();
+        Shell = new QuavaLia.Platform.SystemIntegration.Shell();
         SystemEvents = new PowerAndNetworkEvents();
 
         // Network surfaces: one mutable endpoint, one HTTP stack, the api client over it.
+        OpsEndpoint.LoadOverrides(paths.EnvFile);
         Endpoint = new OpsEndpoint(Path.Combine(paths.Root, "endpoint.json"));
         Http = new OpsHttp(Endpoint, Identity, AppVersion.Current);
         Api = new OpsApi(Http, () => Account.AccessToken);
@@ -100,7 +101,7 @@ internal sealed class AppServices : IDisposable
     public DpapiSecretStore Secrets { get; }
     public DeviceIdentity Identity { get; }
     public StartupRegistration Startup { get; }
-    public Shell Shell { get; }
+    public QuavaLia.Platform.SystemIntegration.Shell Shell { get; }
     public PowerAndNetworkEvents SystemEvents { get; }
 
     // Network

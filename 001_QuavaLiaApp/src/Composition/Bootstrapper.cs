@@ -24,6 +24,7 @@ using QuavaLia.Core.Sync;
 using QuavaLia.Platform.Injection;
 using QuavaLia.Platform.SystemIntegration;
 using Serilog.Events;
+using AppearanceMode = QuavaLia.App.Theme.AppearanceMode;
 
 namespace QuavaLia.App.Composition;
 
@@ -403,7 +404,7 @@ internal static partial class Bootstrapper
                 s.NewTransferBatch, s.TransferHistory, s.ProfileSync, s.History,
                 s.AudioArchive, s.Dictionary, s.Candidates, s.StyleProfile,
                 s.Keyboard, s.Audio, s.Startup, s.Shell, s.Identity, s.Clipboard,
-                SetHotkeyCapturing, CheckForUpdates),
+                SetHotkeyCapturing, CheckForUpdates, s.AppTones),
             tab);
         _prefsModal.Open(tab);
         _main.OpenModal(_prefsModal);

@@ -26,6 +26,7 @@ internal sealed class CrossDeviceWiring
         _popups = popups;
 
         _s.Account.SignedInChanged += OnSignedInChanged;
+        _s.Devices.Revoked += _s.Account.SignOut;
 
         _s.DeviceLink.Ready += () =>
         {
@@ -39,8 +40,8 @@ internal sealed class CrossDeviceWiring
         _s.DeviceLink.ClipboardSignal += PullClipboard;
         _s.DeviceLink.TransferSignal += PullFiles;
         _s.DeviceLink.FallbackPull += () => { PullClipboard(); PullFiles(); };
-        _s.SystemEvents.Resumed += () => _s.DeviceLink.Reconnect(forceRefresh: true);
-        _s.SystemEvents.NetworkChanged += () => _s.DeviceLink.Reconnect(forceRefresh: false);
+        _s.SystemEvents.Resumed += () => _s.DeviceLink.Reconnect(force: true);
+        _s.SystemEvents.NetworkChanged += () => _s.DeviceLink.Reconnect(force: false);
 
         _s.Clipboard.TextCopied += OnLocalCopy;
 
@@ -108,7 +109,7 @@ internal sealed class CrossDeviceWiring
             _s.Devices.StartHeartbeat();
             _s.DeviceLink.Start();
             await _s.ProfileSync.SyncDictionaryAsync().ConfigureAwait(false);
-            await _s.ProfileSync.PullPhrasesAsync(replaceLocal: true).ConfigureAwait(false);
+            await _s.ProfileSync.PullPhrasesAsync(force: true).ConfigureAwait(false);
         });
         _s.Account.Refresh();
     }
@@ -139,7 +140,7 @@ internal sealed class CrossDeviceWiring
                 break;
 
             case nameof(Core.Storage.Preferences.PhraseCloudSync):
-                if (_s.Preferences.PhraseCloudSync) Run(() => _s.ProfileSync.PullPhrasesAsync(replaceLocal: true));
+                if (_s.Preferences.PhraseCloudSync) Run(() => _s.ProfileSync.PullPhrasesAsync(force: true));
                 break;
         }
     }
@@ -160,12 +161,12 @@ internal sealed class CrossDeviceWiring
         Run(async () =>
         {
             var before = GetClipboardSequenceNumber();
-            var item = await _s.ClipboardRelay.PullAsync(isStillCurrent: () => GetClipboardSequenceNumber() == before)
+            var item = await _s.ClipboardRelay.PullAsync(clipboardUnchanged: () => GetClipboardSequenceNumber() == before)
                 .ConfigureAwait(false);
             if (item is null) return;
 
             _s.Clipboard.NoteSelfWrite();
-            _s.Clipboard.SetText(item.Content, legacyPromptText: false);
+            _s.Clipboard.SetText(item.Content, false);
             _s.ClipboardHistory.Record(item.Content, fromDeviceId: item.FromDeviceId);
             await ResolveDeviceNameAsync(item.FromDeviceId).ConfigureAwait(false);
         });
@@ -176,7 +177,7 @@ internal sealed class CrossDeviceWiring
         var name = await DeviceNameAsync(deviceId).ConfigureAwait(false);
         if (!string.IsNullOrEmpty(name))
         {
-            _s.ClipboardHistory.SetDeviceName(name, fallbackDeviceId: deviceId);
+            _s.ClipboardHistory.SetDeviceName(name, deviceId);
         }
     }
 
@@ -192,7 +193,7 @@ internal sealed class CrossDeviceWiring
 
     private void PullPhrases()
     {
-        Run(() => _s.ProfileSync.PullPhrasesAsync(replaceLocal: false));
+        Run(() => _s.ProfileSync.PullPhrasesAsync());
     }
 
     private void PullFiles()

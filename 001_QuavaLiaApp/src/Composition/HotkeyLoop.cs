@@ -110,18 +110,19 @@ internal sealed class HotkeyLoop : IDisposable
         {
             switch (signal.Kind)
             {
-                case HotkeySignalKind.DictationPressBegan:
+                case HotkeySignalKind.PressStarted:
                     _coordinator.HandlePressStart(signal.Role);
                     break;
 
-                case HotkeySignalKind.DictationPressFinished:
+                case HotkeySignalKind.PressEnded:
                     Observe(_coordinator.HandlePressEndAsync(signal.Role));
                     break;
 
-                case HotkeySignalKind.CancelCurrentRecording:
+                case HotkeySignalKind.Escape:
                     if (_coordinator.IsRecording)
                     {
                         _coordinator.CancelCurrentRecording();
+                        lock (_lock) _machine.EndActivePress();
                     }
                     break;
 

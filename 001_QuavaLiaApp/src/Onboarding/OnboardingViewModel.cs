@@ -123,7 +123,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
 
     private void OnAccountChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName is nameof(AccountSession.IsSignedIn) or nameof(AccountSession.Email))
+        if (e.PropertyName is nameof(AccountStore.IsSignedIn) or nameof(AccountStore.Email))
         {
             OnPropertyChanged(nameof(IsSignedIn));
             OnPropertyChanged(nameof(SignedInEmail));
@@ -135,7 +135,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
     /// guide — or only the shortcut step — is on screen.</summary>
     private void OnPreferencesChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName != nameof(UserPreferences.HotkeyConfig)) return;
+        if (e.PropertyName != nameof(QuavaLia.Core.Storage.Preferences.HotkeyConfig)) return;
         _dispatcher.BeginInvoke(new Action(() =>
         {
             OnPropertyChanged(nameof(HotkeyName));

@@ -57,6 +57,10 @@ public partial class OnboardingWindow : Window
         ];
 
         CloseButton.Click += (_, _) => Close();
+        BackButton.Command = _vm.BackCommand;
+        CtaButton.Command = _vm.AdvanceCommand;
+        CtaButton.Foreground = Brushes.White;
+        Title = L.OnbWindowTitle;
         _vm.FinishRequested += Hide;
         _vm.PropertyChanged += OnVmChanged;
         IsVisibleChanged += (_, _) => _vm.IsWindowVisible = IsVisible;
@@ -162,6 +166,9 @@ public partial class OnboardingWindow : Window
     private void UpdateCta()
     {
         var blocked = _vm.IsBlockedOnSignUp;
+        CtaButton.Content = _vm.CtaText;
+        BackButton.Content = L.OnbBack;
+        BackButton.Visibility = _vm.CanGoBack ? Visibility.Visible : Visibility.Collapsed;
         CtaButton.IsEnabled = !blocked;
         if (blocked)
         {

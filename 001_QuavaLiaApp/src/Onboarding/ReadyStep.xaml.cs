@@ -52,8 +52,7 @@ public partial class ReadyStep : UserControl
         {
             DemoStage.Listening => "IconMic",
             DemoStage.Transcribing => "LocalIconWaveform",
-            DemoStage.Correcting => "IconTextBubble",
-            DemoStage.Refining => "IconSparkles",
+            DemoStage.Cleaning => "IconSparkles",
             DemoStage.Done => "IconCheckmarkCircleFill",
             _ => "LocalIconTriangleFill",
         });

@@ -48,6 +48,10 @@ public sealed partial class HudWindow : OverlayWindow, IHud
         _views = [ListeningView, ThinkingView, PartialView, ToastView, CancelView];
 
         Waveform.Level = level;
+        CancelButton.Content = "✕";
+        CommitButton.Content = "✓";
+        UndoButton.Content = L.HudCancelledUndo;
+        ThinkingFill.SetResourceReference(System.Windows.Shapes.Shape.FillProperty, "CinnabarBrush");
 
         CancelButton.Click += (_, _) => CancelRequested?.Invoke();
         CommitButton.Click += (_, _) => CommitRequested?.Invoke();
@@ -157,7 +161,7 @@ public sealed partial class HudWindow : OverlayWindow, IHud
             FinishHide();
             return;
         }
-        Motion.Animate(this, OpacityProperty, 0, 0.14, onComplete: () =>
+        Motion.Animate(this, OpacityProperty, 0, 0.14, completed: () =>
         {
             if (gen == _hideGeneration)
                 FinishHide();
@@ -198,7 +202,7 @@ public sealed partial class HudWindow : OverlayWindow, IHud
         next.Opacity = 0;
         Motion.Animate(next, OpacityProperty, 1, 0.14);
         if (prev is not null)
-            Motion.Animate(prev, OpacityProperty, 0, 0.14, onComplete: () =>
+            Motion.Animate(prev, OpacityProperty, 0, 0.14, completed: () =>
             {
                 if (!ReferenceEquals(_visibleView, prev))
                     prev.Visibility = Visibility.Collapsed;

@@ -8,22 +8,6 @@ using QuavaLia.App.Interop;
 namespace QuavaLia.App.Overlays;
 
 /// <summary>
-/// Where an overlay sits relative to the work area of the monitor the focused window is on. Offsets are in dips
-/// and are measured inward.
-/// </summary>
-public enum OverlayAnchor
-{
-    /// <summary>Horizontally centred, its centre inset above the work area's bottom edge.</summary>
-    AboveWorkAreaBottom,
-
-    /// <summary>Horizontally centred, its centre inset below the work area's vertical centre.</summary>
-    CenterBelow,
-
-    /// <summary>Inset from the work area's right edge and top edge.</summary>
-    WorkAreaBottomRight,
-}
-
-/// <summary>
 /// Base for the overlay surfaces: a topmost, non-activating tool window that never takes the foreground, with
 /// Win32 placement relative to the focused window's monitor work area.
 /// </summary>

@@ -19,6 +19,7 @@ public sealed partial class QuotaWallOverlay : Window
     {
         _shell = shell;
         InitializeComponent();
+        Scrim.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0x66, 0, 0, 0));
         Scrim.MouseLeftButtonUp += (_, _) => Dismiss();
         Card.MouseLeftButtonUp += (_, e) => e.Handled = true;
         LaterButton.Click += (_, _) => Dismiss();
@@ -41,8 +42,8 @@ public sealed partial class QuotaWallOverlay : Window
             return;
         }
         _showing = true;
-        var exhausted = kind == QuotaWallKind.Exhausted;
-        var proExpiring = kind == QuotaWallKind.ProExpiring;
+        var exhausted = kind == QuotaWallKind.FreePeriodEnded;
+        var proExpiring = kind == QuotaWallKind.Pro;
         TitleText.Text = exhausted
             ? L.QuotaWallTitleOver
             : proExpiring ? L.QuotaWallTitlePro : L.QuotaWallTitleFree;
@@ -52,6 +53,7 @@ public sealed partial class QuotaWallOverlay : Window
             : proExpiring ? L.QuotaWallHintPro : L.QuotaWallHintFree;
         // The CTA mirrors its hint: Pro users are offered Ultra; everyone else is offered Pro.
         UpgradeButton.Content = proExpiring ? L.QuotaWallUpgradeUltra : L.QuotaWallUpgradePro;
+        LaterButton.Content = L.QuotaWallLater;
         CoverForegroundMonitor();
         Show();
         Activate();

@@ -123,7 +123,7 @@ public partial class ClipboardPage : UserControl
 
         if (show) e.Visibility = Visibility.Visible;
 
-        Motion.Animate(e, OpacityProperty, show ? 1 : 0, seconds, onCompleted: () =>
+        Motion.Animate(e, OpacityProperty, show ? 1 : 0, seconds, completed: () =>
 
         {
 

@@ -75,7 +75,7 @@ public sealed partial class AboutPaneViewModel : ObservableObject, IDisposable
             return;
         }
 
-        _clipboard.SetText(code, sensitive: true);
+        _clipboard.SetText(code, excludeFromHistory: true);
         _copiedReset?.Cancel();
         var cts = new CancellationTokenSource();
         _copiedReset = cts;

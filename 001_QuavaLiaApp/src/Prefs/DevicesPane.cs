@@ -72,7 +72,7 @@ public sealed partial class DevicesPaneViewModel : ObservableObject, IDisposable
         set
         {
             _prefs.PhraseCloudSync = value;
-            if (value) _profileSync.PullPhrasesAsync(showError: true);
+            if (value) _ = _profileSync.PullPhrasesAsync(force: true);
         }
     }
 

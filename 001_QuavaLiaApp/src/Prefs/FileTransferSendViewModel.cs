@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.IO;
 using QuavaLia.Core.Localization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -135,11 +136,11 @@ public sealed partial class FileTransferSendViewModel : ObservableObject
                 row.Message = L.TransferTooLarge;
                 row.Status = TransferRowStatus.TooLarge;
                 break;
-            case TransferSendStatus.NotPaired:
+            case TransferSendStatus.TooLargeOpenPhone:
                 row.Message = L.TransferOpenPhoneApp;
                 row.Status = TransferRowStatus.Failed;
                 break;
-            case TransferSendStatus.SizeLimited:
+            case TransferSendStatus.OverLanLimit:
                 row.Message = L.TransferOverLanLimit;
                 row.Status = TransferRowStatus.TooLarge;
                 break;
@@ -150,7 +151,7 @@ public sealed partial class FileTransferSendViewModel : ObservableObject
         }
         if (!outcome.Attempted) return; // 没开始发的不入账、不留历史记录
         _history.RecordSent(row.Path, row.Name, row.Size, toDeviceId, device?.Name ?? "",
-            row.Status == TransferRowStatus.Sent ? TransferStatus.Success : TransferStatus.Failed,
+            row.Status == TransferRowStatus.Sent ? TransferStatus.Done : TransferStatus.Failed,
             outcome.Route);
     }
 

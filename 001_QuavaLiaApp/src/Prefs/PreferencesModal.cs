@@ -97,6 +97,8 @@ public partial class PreferencesModal : UserControl
 		_paneVm?.Dispose();
 		(_paneVm, PaneHost.Content) = CreatePane(_vm.SelectedTab);
 		PaneScroll.ScrollToTop();
+		// 奖励经 Invite tab 看到 = 已读
+		if (_vm.SelectedTab == PrefsTab.Invite) _services.Referral.MarkRewardSeen();
 		MaybeShowReward();
 	}
 
@@ -128,7 +130,7 @@ public partial class PreferencesModal : UserControl
 			danger: false,
 			onConfirm: () => Open(PrefsTab.Invite),
 			onCancel: null,
-			confirmText: L.InviteRewardOK
+			cancelLabel: L.InviteRewardOK
 		);
 		DialogHost.Open(_rewardDialog);
 	}
@@ -236,7 +238,9 @@ public partial class PreferencesModal : UserControl
 					s.Candidates,
 					s.Dictionary,
 					s.Style,
-					s.History
+					s.History,
+					s.AppTones,
+					s.Shell
 				);
 				return (vm, new PersonalizationPane(vm));
 			}

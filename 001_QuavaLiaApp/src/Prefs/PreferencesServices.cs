@@ -1,5 +1,6 @@
 using QuavaLia.Core.Abstractions;
 using QuavaLia.Core.Account;
+using QuavaLia.Core.AppMap;
 using QuavaLia.Core.Storage;
 using QuavaLia.Core.Sync;
 using QuavaLia.Core.Text;
@@ -28,5 +29,6 @@ public sealed record PreferencesServices(
     IDeviceIdentity Identity,
     IClipboardService Clipboard,
     Action<bool> SetHotkeyCapturing,
-    Action CheckForUpdates)
+    Action CheckForUpdates,
+    AppTonesStore AppTones)
 { }

@@ -21,14 +21,14 @@ public partial class PrefsDialog : UserControl
     }
 
     /// Plain confirm with no input.
-    public static PrefsDialog Confirm(string title, string message, string confirmLabel,
-        bool destructive, System.Action onConfirm, System.Action? onCancel = null,
+    public static PrefsDialog Confirm(string title, string body, string confirmTitle,
+        bool danger, System.Action onConfirm, System.Action? onCancel = null,
         string? cancelLabel = null)
     {
         var d = new PrefsDialog { _onCancel = onCancel };
-        d.Setup(title, message, confirmLabel, _ => onConfirm());
+        d.Setup(title, body, confirmTitle, _ => onConfirm());
         if (cancelLabel != null) d.CancelButton.Content = cancelLabel;
-        if (destructive) d.ConfirmButton.SetResourceReference(Control.ForegroundProperty, "SystemRedBrush");
+        if (danger) d.ConfirmButton.SetResourceReference(Control.ForegroundProperty, "SystemRedBrush");
         return d;
     }
 

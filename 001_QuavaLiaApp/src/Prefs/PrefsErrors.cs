@@ -9,7 +9,7 @@ static class PrefsErrors
 {
     public static string Describe(System.Exception e) => e is OpsException ops
         ? ops.ServerMessage is { Length: > 0 } server ? server
-        : ops.Kind == OpsErrorKind.InvalidResponse ? L.OpsErrorBadResponse
+        : ops.Kind == OpsErrorKind.BadResponse ? L.OpsErrorBadResponse
         : L.OpsErrorServer(ops.Status)
         : e.Message;
 }

@@ -61,15 +61,15 @@ public sealed partial class SettingsPaneViewModel : ObservableObject, IDisposabl
     public bool CanAddPrimaryAlt => CanAdd(HotkeySlot.Primary, HotkeySlot.PrimaryAlt);
     public bool CanAddTranslateAlt => CanAdd(HotkeySlot.Translate, HotkeySlot.TranslateAlt);
 
-    public bool PrimaryConflict => ConflictSlot is {} s && HotkeySlots.Role(s) == HotkeyRole.Dictation;
-    public bool TranslateConflict => ConflictSlot is {} s && HotkeySlots.Role(s) == HotkeyRole.Translation;
+    public bool PrimaryConflict => ConflictSlot is {} s && HotkeySlots.Role(s) == HotkeyRole.Primary;
+    public bool TranslateConflict => ConflictSlot is {} s && HotkeySlots.Role(s) == HotkeyRole.Translate;
 
     public bool HoldToTalk
     {
-        get => _prefs.HotkeyConfig.Trigger == HotkeyTrigger.HoldToTalk;
+        get => _prefs.HotkeyConfig.Trigger == HotkeyTrigger.Hold;
         set
         {
-            var trigger = value ? HotkeyTrigger.HoldToTalk : HotkeyTrigger.Toggle;
+            var trigger = value ? HotkeyTrigger.Hold : HotkeyTrigger.Toggle;
             foreach (var slot in HotkeySlots.All)
             {
                 if (_prefs.GetHotkey(slot) is { } c)
@@ -189,9 +189,9 @@ public sealed partial class SettingsPaneViewModel : ObservableObject, IDisposabl
             : HotkeyDisplay.DisplayName(config);
         return new HotkeyChipState(
             display, recording, config is null, ConflictSlot == slot,
-            canRemove: slot != HotkeySlot.Primary && config is not null && !recording,
-            actionLabel: recording ? L.RecorderCancel : L.RecorderRecord,
-            canClick: (!HotkeySlots.IsAlt(slot) || config is not null) || recording);
+            CanClear: slot != HotkeySlot.Primary && config is not null && !recording,
+            Tooltip: recording ? L.RecorderCancel : L.RecorderRecord,
+            IsShown: (!HotkeySlots.IsAlt(slot) || config is not null) || recording);
     }
 
     private bool CanAdd(HotkeySlot main, HotkeySlot alt)
@@ -216,7 +216,7 @@ public sealed partial class SettingsPaneViewModel : ObservableObject, IDisposabl
             ShowConflict(slot);
             return;
         }
-        var config = captured with { Trigger = HoldToTalk ? HotkeyTrigger.HoldToTalk : HotkeyTrigger.Toggle };
+        var config = captured with { Trigger = HoldToTalk ? HotkeyTrigger.Hold : HotkeyTrigger.Toggle };
         // Recording the translation alt when there is no translation main yet: the
         // captured hotkey becomes the translation main.
         var target = slot == HotkeySlot.TranslateAlt && _prefs.HotkeyConfigTranslate is null

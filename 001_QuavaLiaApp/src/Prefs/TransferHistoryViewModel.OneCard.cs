@@ -1,3 +1,4 @@
+using System.IO;
 using QuavaLia.Core.Localization;
 using QuavaLia.Core.Storage;
 
@@ -24,12 +25,12 @@ public sealed record TransferRecordItem(TransferRecord Record)     // (one row p
     }
     public string StatusText => Record.Status switch          // (orange "failed" / grey "canceled")
     {
-        TransferStatus.Completed => IsSend ? L.TransferSent : L.TransferHistorySaved,
+        TransferStatus.Done => IsSend ? L.TransferSent : L.TransferHistorySaved,
         TransferStatus.Failed => L.TransferHistoryFailed,
         _ => L.TransferHistoryCanceled,
     };
     public bool IsFailed => Record.Status == TransferStatus.Failed;
-    public bool CanOpen => Record.Status == TransferStatus.Completed && Record.Location is not null;
+    public bool CanOpen => Record.Status == TransferStatus.Done && Record.Location is not null;
 
     /// <summary>The saved file path iff it still exists (Open/Reveal target); otherwise null.</summary>
     public string? ExistingFile => CanOpen && File.Exists(Record.Location!) ? Record.Location : null;

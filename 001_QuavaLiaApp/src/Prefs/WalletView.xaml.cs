@@ -3,9 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using QuavaLia.App.Controls;
-using QuavaLia.App.Services;
 using QuavaLia.Core.Localization;
-using QuavaLia.Core.Services;
 
 namespace QuavaLia.App.Prefs;
 

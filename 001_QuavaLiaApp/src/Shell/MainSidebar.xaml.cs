@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using QuavaLia.Core.Localization;
 
 namespace QuavaLia.App.Shell;
 
@@ -11,6 +12,7 @@ public partial class MainSidebar : UserControl
     public MainSidebar()
     {
         InitializeComponent();
+        BrandNameBox.Child = new TextBlock { Text = L.AppDisplayName, FontSize = 17, FontWeight = FontWeights.SemiBold };
 
         // Refit whenever the row or the badge changes size.
         BrandRow.SizeChanged += (_, _) => FitBrandName();

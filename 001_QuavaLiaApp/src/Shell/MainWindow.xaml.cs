@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using QuavaLia.App.Interop;
 using QuavaLia.App.Theme;
+using QuavaLia.Core.Localization;
 
 namespace QuavaLia.App.Shell;
 
@@ -35,6 +36,7 @@ public partial class MainWindow : Window
             MaxButton.Content = WindowState == WindowState.Maximized ? GlyphRestore : GlyphMaximize;
 
         ThemeManager.ThemeChanged += OnThemeChanged;
+        Strings.LanguageChanged += () => Dispatcher.BeginInvoke(RebuildForLanguage);
     }
 
     private bool _pageSwapPending;
@@ -89,6 +91,18 @@ public partial class MainWindow : Window
         int y = mi.rcWork.Top + Math.Max(0, (mi.rcWork.Height - pxH) / 2);
         NativeMethods.SetWindowPos(_hwnd, IntPtr.Zero, x, y, 0, 0,
             NativeMethods.SWP_NOSIZE | NativeMethods.SWP_NOACTIVATE);
+    }
+
+    /// <summary>Page and sidebar labels are read when they are built: rebuild both after a language change.</summary>
+    private void RebuildForLanguage()
+    {
+        var selector = PageHost.ContentTemplateSelector;
+        PageHost.ContentTemplateSelector = null;
+        PageHost.ContentTemplateSelector = selector;
+        var panel = (Panel)SidebarView.Parent;
+        var fresh = new MainSidebar();
+        panel.Children[panel.Children.IndexOf(SidebarView)] = fresh;
+        SidebarView = fresh;
     }
 
     public void OpenModal(object content) => SettingsHost.Open(content);

@@ -97,7 +97,7 @@ public sealed partial class SidebarViewModel : ObservableObject
         Tier = MembershipTier.Pro,
         TierLabel = L.SidebarMemberTitle(L.MembershipBadgePro),
         PlanBlurb = L.SidebarProBlurb,
-        UsageLine = L.SidebarUsageCapped(used: 3280, quota: 20000),
+        UsageLine = L.SidebarUsageCapped(used: 3280, limit: 20000),
         UsageProgress = 0.164,
         ResetHint = L.SidebarQuotaReset(days: 3),
         ExpiryText = L.SidebarMemberUntil("2026.10.06"),

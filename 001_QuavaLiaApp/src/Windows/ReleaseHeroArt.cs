@@ -28,7 +28,7 @@ public partial class ReleaseHeroArt : UserControl
         _arts = new Dictionary<ReleaseHero, FrameworkElement>
         {
             [ReleaseHero.Membership] = MembershipArt,
-            [ReleaseHero.Transcription] = WaveformArt,
+            [ReleaseHero.Waveform] = WaveformArt,
             [ReleaseHero.Pipeline] = PipelineArt,
             [ReleaseHero.Login] = LoginArt,
             [ReleaseHero.DualHotkey] = DualHotkeyArt,

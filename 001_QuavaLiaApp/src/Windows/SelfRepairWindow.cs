@@ -48,6 +48,7 @@ public partial class SelfRepairWindow : Window
             _copiedTimer.Start();
             Refresh();
         };
+        TerminateButton.Content = L.RepairTerminateDuplicates;
         TerminateButton.Click += (_, _) => _engine.TerminateDuplicates();
         RestartButton.Click += (_, _) => ConfirmRestart();
 
@@ -92,7 +93,7 @@ public partial class SelfRepairWindow : Window
 
     private void OnFixClick(object sender, RoutedEventArgs e)
     {
-        if (sender is FrameworkElement { Tag: RepairFix.OpenMicrophonePrivacySettings })
+        if (sender is FrameworkElement { Tag: RepairFix.OpenMicrophoneSettings })
             _shell.OpenMicrophonePrivacySettings();
     }
 
@@ -102,10 +103,10 @@ public partial class SelfRepairWindow : Window
             title: L.RepairRestartApp,
             body: L.RepairRestartConfirm,
             confirmTitle: L.RepairRestartApp,
-            destructive: true,
+            danger: true,
             onConfirm: RestartApp,
             onCancel: null,
-            onFocus: null);
+            cancelLabel: null);
         ModalHost.SetIsAlert(dialog, true);
         DialogHost.Open(dialog);
     }

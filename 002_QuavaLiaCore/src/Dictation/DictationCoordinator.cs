@@ -117,6 +117,7 @@ public sealed class DictationCoordinator
             {
                 _preemptHandler = () => Preempt(stream);
                 stream.Preempted += _preemptHandler;
+                stream.PartialText += text => { lock (_gate) if (ReferenceEquals(_stream, stream)) _d.Hud.Show(new HudState.Partial(text)); };
                 _pcmHandler = pcm => stream.SendAudio(pcm);
                 _d.Audio.PcmFrame += _pcmHandler;
                 _ = StartStreamAsync(stream);

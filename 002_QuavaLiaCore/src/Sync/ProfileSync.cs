@@ -113,7 +113,7 @@ public sealed partial class ProfileSync
 
     /// <summary>本机词库有增改：debounce 后推送。未登录 / 词典模块的开关关着时静默无效果。</summary>
     public void NoteDictionaryChanged()
-        => Debounce(ref _dictDebounce, () => PushDictionaryAsync());
+        => Debounce(ref _dictDebounce, () => SyncDictionaryAsync());
 
     /// <summary>本机删了词条：墓碑补偿 —— 记入待推删除表，推词库时连删除一起带上（vivi removeFromDict 对应物）。</summary>
     public void NoteDictionaryRemoved(IEnumerable<string> terms)

@@ -97,6 +97,7 @@ public sealed partial class HistoryPageViewModel : PageViewModel
         Filter = HistoryFilter.All;
         SearchText = "";
         Refresh();
+        OnPropertyChanged(nameof(HasRecordings));
     }
 
     partial void OnFilterChanged(HistoryFilter value) => Refresh();
@@ -181,7 +182,7 @@ public sealed partial class HistoryPageViewModel : PageViewModel
             {
                 HistoryEntry entry = visible[i];
                 DateTimeOffset local = TimeZoneInfo.ConvertTime(entry.Timestamp, zone);
-                built.Add(new HistoryRowItem(entry, DayLabel(local.Date, today, culture) + " " + FormatTime(local, culture), inlineDay: true, shade: i));
+                built.Add(new HistoryRowItem(entry, DayLabel(local.Date, today, culture) + " " + FormatTime(local, culture), inlineDay: true, staggerIndex: i));
             }
         }
         else
@@ -190,7 +191,7 @@ public sealed partial class HistoryPageViewModel : PageViewModel
             {
                 built.Add(new HistoryHeaderItem(DayLabel(day, today, culture)));
                 for (int i = 0; i < group.Count; i++)
-                    built.Add(new HistoryRowItem(group[i], FormatTime(TimeZoneInfo.ConvertTime(group[i].Timestamp, zone), culture), inlineDay: false, shade: i));
+                    built.Add(new HistoryRowItem(group[i], FormatTime(TimeZoneInfo.ConvertTime(group[i].Timestamp, zone), culture), inlineDay: false, staggerIndex: i));
             }
         }
         // Reuse unchanged containers by identity, so only genuinely new rows and headers get

@@ -209,7 +209,7 @@ public sealed partial class HomePageViewModel : PageViewModel
 
     private void RefreshText()
     {
-        HeroTitle = L.HomeHeroTitleWin.Replace("\n", Strings.Language == UiLanguage.EN ? " " : "");
+        HeroTitle = L.HomeHeroTitleWin.Replace("\n", Strings.Language == UiLanguage.En ? " " : "");
         DictationKeys = HotkeyDisplay.DisplayParts(_prefs.HotkeyConfig);
         TranslateKeys = _prefs.HotkeyConfigTranslate is { } tr
             ? HotkeyDisplay.DisplayParts(tr) : null;
@@ -224,7 +224,7 @@ public sealed partial class HomePageViewModel : PageViewModel
     /// 第一列若已在月中（日 > 7），不标该月。
     private static IReadOnlyList<HeatMonth> MonthLabels(HomeActivity a)
     {
-        var en = Strings.Language == UiLanguage.EN;
+        var en = Strings.Language == UiLanguage.En;
         var fmt = CultureInfo.GetCultureInfo(en ? "en-US" : "zh-CN");
         var list = new List<HeatMonth>();
         var lastMonth = -1;

@@ -239,6 +239,10 @@ internal static partial class Bootstrapper
             SelectMicrophone = id => prefs.MicDeviceId = id,
             OpenSelfRepair = OpenSelfRepair,
             CheckForUpdates = CheckForUpdates,
+            PendingFailure = () => s.FailureRecovery.Pending,
+            RetryLastFailure = () => RunRecovery(coordinator.RetryLastFailureAsync),
+            PasteRawFromLastFailure = () => RunRecovery(coordinator.PasteRawFromLastFailureAsync),
+            DismissLastFailure = s.FailureRecovery.Clear,
             Quit = () => Exit(app),
         });
 
@@ -435,6 +439,22 @@ internal static partial class Bootstrapper
     static void CheckForUpdates()
     {
         _updates?.CheckNow();
+    }
+
+    /// <summary>托盘菜单收起后焦点要先回到原来的窗口,再把恢复交给协调器(它按当前前台窗口投递)。</summary>
+    static readonly TimeSpan RecoveryFocusDelay = TimeSpan.FromMilliseconds(180);
+
+    static async void RunRecovery(Func<Task> recover)
+    {
+        try
+        {
+            await Task.Delay(RecoveryFocusDelay);
+            await recover();
+        }
+        catch (Exception ex)
+        {
+            AppLog.App.Error(ex, "tray: failure recovery faulted");
+        }
     }
 
     static void OnPrefsChanged(System.ComponentModel.PropertyChangedEventArgs e)

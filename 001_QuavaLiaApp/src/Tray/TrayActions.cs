@@ -1,4 +1,5 @@
 using QuavaLia.Core.Abstractions;
+using QuavaLia.Core.Storage;
 
 namespace QuavaLia.App.Tray;
 
@@ -14,5 +15,9 @@ public sealed class TrayActions
     public required Action<string> SelectMicrophone { get; init; }
     public required Action OpenSelfRepair { get; init; }
     public required Action CheckForUpdates { get; init; }
+    public required Func<PendingFailure?> PendingFailure { get; init; }
+    public required Action RetryLastFailure { get; init; }
+    public required Action PasteRawFromLastFailure { get; init; }
+    public required Action DismissLastFailure { get; init; }
     public required Action Quit { get; init; }
 }

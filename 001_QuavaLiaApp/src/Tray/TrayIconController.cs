@@ -27,6 +27,8 @@ public sealed class TrayIconController : IDisposable
     private readonly TaskbarIcon _icon;
     private readonly MenuItem _micMenu;
     private readonly MenuItem _versionItem;
+    private readonly MenuItem _pasteRawItem;
+    private readonly Control[] _recoveryItems;   // 上次口述失败时才显示
     private Icon? _currentIcon;   // HICON 不跟着 GC 走，换图标时得自己还
 
     private const int SM_CXSMICON = 49;
@@ -42,6 +44,10 @@ public sealed class TrayIconController : IDisposable
         _actions = actions;
 
         var menu = new ContextMenu();
+        _pasteRawItem = Item("menuRecoverPasteRaw", actions.PasteRawFromLastFailure);
+        _recoveryItems = [Item("menuRecoverRetry", actions.RetryLastFailure), _pasteRawItem,
+            Item("menuRecoverDismiss", actions.DismissLastFailure), new Separator()];
+        foreach (var item in _recoveryItems) menu.Items.Add(item);
         menu.Items.Add(Item("menuOpenMainWindow", actions.OpenMainWindow));
         menu.Items.Add(Item("menuShowHistory", actions.ShowHistory));
         menu.Items.Add(Item("menuAddToDictionary", actions.AddToDictionary));
@@ -59,7 +65,9 @@ public sealed class TrayIconController : IDisposable
         menu.Items.Add(Item("menuCheckForUpdates", actions.CheckForUpdates));
         menu.Items.Add(Item("menuQuit", actions.Quit));
         menu.Opened += (_, _) => RefreshLabels();
+        menu.Opened += (_, _) => RefreshRecoveryItems();
         RefreshLabels();
+        RefreshRecoveryItems();
         RebuildMicMenu();
 
         _icon = new TaskbarIcon { ContextMenu = menu, NoLeftClickDelay = true };
@@ -169,6 +177,15 @@ public sealed class TrayIconController : IDisposable
     {
         foreach (var (mi, key) in _labels) mi.Header = Strings.Get(key);
         _versionItem.Header = L.MenuVersion(Core.Diagnostics.AppVersion.Current.Marketing);
+    }
+
+    /// 有待恢复的失败时显示恢复项；没有原始转写（识别阶段失败）时不显示"粘贴原文"。
+    private void RefreshRecoveryItems()
+    {
+        var pending = _actions.PendingFailure();
+        foreach (var item in _recoveryItems)
+            item.Visibility = pending is null ? Visibility.Collapsed : Visibility.Visible;
+        if (string.IsNullOrEmpty(pending?.RawTranscript)) _pasteRawItem.Visibility = Visibility.Collapsed;
     }
 
     private void RebuildMicMenu()

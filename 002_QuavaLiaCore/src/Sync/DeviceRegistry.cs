@@ -140,8 +140,6 @@ public sealed class DeviceRegistry : INotifyPropertyChanged, IDisposable
             var list = await _api.HeartbeatDeviceAsync(deviceId, ct).ConfigureAwait(false);
             SetDevices(list);
         }
-        // Register confirms a removal and raises Revoked.
-        catch (OpsException e) when (e.IsDeviceRevoked) { await EnsureRegisteredAsync(ct).ConfigureAwait(false); }
         catch (Exception e) when (e is OpsException or HttpRequestException or OperationCanceledException) { }
     }
 

@@ -27,6 +27,8 @@ public class DeviceTests
         await b.Devices.RemoveAsync(a.DeviceId);
         Assert.DoesNotContain(b.Devices.Devices, d => d.DeviceId == a.DeviceId);
         await a.Devices.HeartbeatOnceAsync();
+        Assert.True(a.Account.IsSignedIn);              // a heartbeat does not declare the removal
+        await a.Devices.EnsureRegisteredAsync();         // register does, as at the next start or on the Devices page
 
         await revoked.Task.WaitAsync(Wait);
         Assert.False(a.Account.IsSignedIn);

@@ -7,6 +7,18 @@ namespace QuavaLia.Core.Text;
 /// ragged rows tolerated. Dup detection is the caller's (store-vs-store, not csv-vs-csv).</summary>
 public static class DictionaryCsv
 {
+    /// <summary>The export: a `term,hint` header, then one row a term, quoted where needed, so <see cref="Parse"/> reads it back.</summary>
+    public static string Write(IEnumerable<DictionaryTerm> terms)
+    {
+        var sb = new StringBuilder("term,hint\r\n");
+        foreach (var t in terms)
+            sb.Append(Field(t.Term)).Append(',').Append(Field(t.Hint ?? "")).Append("\r\n");
+        return sb.ToString();
+    }
+
+    private static string Field(string s) =>
+        s.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + s.Replace("\"", "\"\"") + "\"" : s;
+
     public static List<DictionaryTerm> Parse(string text)
     {
         var s = text.StartsWith('\uFEFF') ? text[1..] : text;

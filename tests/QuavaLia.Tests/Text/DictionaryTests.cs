@@ -74,18 +74,22 @@ public class DictionaryTests
     }
 
     [Fact]
-    public void CsvImportMergesNewTermsAndSkipsStoredOnes()
+    public void CsvExportThenImportRestoresTheTermsAndSkipsStoredOnes()
     {
         using var root = new TempRoot();
-        using var store = new DictionaryStore(root.Paths);
-        store.AddManual("Kubernetes");
+        using var source = new DictionaryStore(root.Paths);
+        source.Save([new DictionaryTerm { Term = "Kubernetes", Hint = "k8s" },
+            new DictionaryTerm { Term = "Smith, John", Hint = "says \"hi\"" }, new DictionaryTerm { Term = "QuavaLia" }]);
         var csv = Path.Combine(root.Paths.Root, "words.csv");
-        File.WriteAllText(csv, "term,hint\r\nkubernetes,k8s\r\n\"Smith, John\",\"says \"\"hi\"\"\"\r\nQuavaLia,\r\n");
+        File.WriteAllText(csv, DictionaryCsv.Write(source.Terms), new System.Text.UTF8Encoding(true));
 
-        var result = store.ImportCsvFile(csv);
+        using var other = new TempRoot();
+        using var target = new DictionaryStore(other.Paths);
+        target.AddManual("kubernetes");
+        var result = target.ImportCsvFile(csv);
 
         Assert.Equal(new DictionaryStore.ImportResult(2, 1), result);
-        Assert.Equal(["Kubernetes|", "Smith, John|says \"hi\"", "QuavaLia|"], store.Terms.Select(t => $"{t.Term}|{t.Hint}"));
+        Assert.Equal(["kubernetes|", "Smith, John|says \"hi\"", "QuavaLia|"], target.Terms.Select(t => $"{t.Term}|{t.Hint}"));
     }
 
     [Fact]

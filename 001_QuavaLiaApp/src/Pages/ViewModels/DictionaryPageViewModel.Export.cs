@@ -24,7 +24,7 @@ public sealed partial class DictionaryPageViewModel
         var terms = _store.Terms;
         try
         {
-            File.WriteAllText(dialog.FileName, ToCsv(terms), new UTF8Encoding(encoderShouldEmitUTF8Identifier: true));
+            File.WriteAllText(dialog.FileName, DictionaryCsv.Write(terms), new UTF8Encoding(encoderShouldEmitUTF8Identifier: true));
             ImportMessage = Strings.Format("dictExportCSVDone", terms.Count);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -32,15 +32,4 @@ public sealed partial class DictionaryPageViewModel
             ImportMessage = Strings.Get("dictExportCSVFailed");
         }
     }
-
-    public static string ToCsv(IEnumerable<DictionaryTerm> terms)
-    {
-        var sb = new StringBuilder("term,hint\r\n");
-        foreach (var t in terms)
-            sb.Append(Field(t.Term)).Append(',').Append(Field(t.Hint ?? "")).Append("\r\n");
-        return sb.ToString();
-    }
-
-    private static string Field(string s) =>
-        s.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + s.Replace("\"", "\"\"") + "\"" : s;
 }

@@ -51,6 +51,7 @@ public sealed partial class HudWindow : OverlayWindow, IHud
         CancelButton.Content = "✕";
         CommitButton.Content = "✓";
         UndoButton.Content = L.HudCancelledUndo;
+        Strings.LanguageChanged += () => Dispatcher.BeginInvoke(() => UndoButton.Content = L.HudCancelledUndo);
         ThinkingFill.SetResourceReference(System.Windows.Shapes.Shape.FillProperty, "CinnabarBrush");
 
         CancelButton.Click += (_, _) => CancelRequested?.Invoke();

@@ -8,5 +8,4 @@ public enum OpsErrorKind
     TrialConflict = TrialRejected,
     /// <summary>The server answered with an error status.</summary>
     Rejected,
-    InvalidResponse = BadResponse,
 }

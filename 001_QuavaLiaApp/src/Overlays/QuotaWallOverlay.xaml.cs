@@ -32,9 +32,9 @@ public sealed partial class QuotaWallOverlay : Window
 
     public bool IsShowing => _showing;
 
-    /// <summary>Puts up the wall for the given quota signal: words used up
-    /// (<see cref="QuotaWallKind.Exhausted"/>), Pro time running out
-    /// (<see cref="QuotaWallKind.ProExpiring"/>), or a free-plan notice otherwise.</summary>
+    /// <summary>Puts up the wall for the given quota refusal: the free period over, with no reset
+    /// (<see cref="QuotaWallKind.FreePeriodEnded"/>), the paid allowance used up for this period
+    /// (<see cref="QuotaWallKind.Pro"/>), or the free allowance used up for this week otherwise.</summary>
     public void Show(QuotaWallKind kind)
     {
         if (_showing)

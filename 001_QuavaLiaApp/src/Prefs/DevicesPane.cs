@@ -105,7 +105,7 @@ public sealed partial class DevicesPaneViewModel : ObservableObject, IDisposable
         try
         {
             await _registry.RemoveAsync(d.Device.DeviceId);
-            await _registry.RefreshAsync();
+            await _registry.EnsureRegisteredAsync(); // registration is where a removed self learns DEVICE_REVOKED
         }
         catch (Exception ex) when (ex is OpsException or HttpRequestException or TaskCanceledException)
         {

@@ -78,7 +78,11 @@ public sealed partial class HistoryPageViewModel : PageViewModel
         _shell = shell;
         _hideMainWindow = hideMainWindow;
 
-        _history.Changed += () => Post(Refresh);
+        _history.Changed += () => Post(() =>
+        {
+            Refresh();
+            OnPropertyChanged(nameof(HasRecordings));
+        });
         _prefs.PropertyChanged += (_, e) =>
         {
             if (e.PropertyName == nameof(Preferences.HistoryRetentionDays))

@@ -109,7 +109,7 @@ public sealed partial class FileTransferSendViewModel : ObservableObject
         while (Rows.FirstOrDefault(r => r.Status == TransferRowStatus.Waiting) is { } row)
             await UploadAsync(batch, row, to, device);
         Sending = false;
-        if (Rows.All(r => r.Status == TransferRowStatus.Sent)) AllSent?.Invoke();
+        if (Rows.All(r => r.Status is TransferRowStatus.Sent or TransferRowStatus.TooLarge)) AllSent?.Invoke();
     }
 
     private void SendPending() => _ = SendPendingAsync();

@@ -129,10 +129,10 @@ public sealed partial class RelayAsrStreamSession : IAsrStreamSession, IAsyncDis
         {
             if (_finishTask is not null) return _finishTask.WaitAsync(ct);
             _finishing = true;
-            if (_ws is null || !_started)
+            if (_ws is null || !_started && (_startTcs is null || _pending.Count == 0))
                 return (_finishTask = Task.FromResult(BuildResult())).WaitAsync(ct);
             var tcs = _finishTcs = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            _outbox.Writer.TryWrite(FinishFrame); // 无界通道永不为满
+            if (_started) _outbox.Writer.TryWrite(FinishFrame); // 无界通道永不为满；未 started 时由 OnStarted 在缓存音频之后发
             return (_finishTask = WaitForFinishAsync(tcs)).WaitAsync(ct);
         }
     }
@@ -332,6 +332,7 @@ public sealed partial class RelayAsrStreamSession : IAsrStreamSession, IAsyncDis
         if (reportFailure) _http.Endpoint.NoteServiceFailure(_base); // started 前即超时，等同 pre-connecting（§4.6）
         Teardown();
         tcs.TrySetException(new AsrStreamException(failure, message));
+        ResolveFinish();
     }
 
     private void Teardown()
@@ -400,13 +401,14 @@ public sealed partial class RelayAsrStreamSession : IAsrStreamSession, IAsyncDis
         int flushed;
         lock (_lock)
         {
-            if (_tornDown || !_active || _finishing || _startTcs is null) return;
+            if (_tornDown || !_active || _finishing && _finishTcs is null || _startTcs is null) return;
             _started = true;
             _startedAt = _clock.Elapsed;
             ms = _clock.Elapsed.TotalMilliseconds; _connectMs = (int)ms;
             flushed = _pending.Count;
             foreach (var f in _pending) _outbox.Writer.TryWrite(f); // 启动唯一的一批入队（§25.7.2）；无界通道永不为满
             _pending.Clear();
+            if (_finishing) _outbox.Writer.TryWrite(FinishFrame);
         }
         _http.Endpoint.NoteSuccess(_base, ms);
         AppLog.Asr.Information("relay-ws started in {Ms}ms, flushing {Frames} buffered frames", (int)ms, flushed);

@@ -19,7 +19,9 @@ public static class HotkeyConflicts
         {
             if (slot == forSlot) return false;
             HotkeyConfig other = configOf(slot);
-            return other is not null && other.Vk == captured.Vk && other.Modifiers == captured.Modifiers;
+            return other is not null && other.Vk == captured.Vk && (captured.IsModifierOnly
+                ? other.Modifiers == captured.Modifiers
+                : other.Modifiers.Coarse() == captured.Modifiers.Coarse()); // キー付きは左右を区別せず照合される
         });
     }
 }

@@ -80,6 +80,7 @@ public sealed class OpsRefineClient : IRefineService
         finally
         {
             http?.Dispose();
+            resp?.Dispose();
         }
     }
 

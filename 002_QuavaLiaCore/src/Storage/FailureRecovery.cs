@@ -114,7 +114,7 @@ public sealed class FailureRecovery
     {
         var pending = new PendingFailure
         {
-            Stage = stage, WavFilename = WavName, RawTranscript = raw, ErrorMessage = errorMessage,
+            Stage = stage, WavFilename = WavName, RawTranscript = raw ?? "", ErrorMessage = errorMessage,
             TranslateMode = translate, Timestamp = _time.GetUtcNow(),
             AppBundleId = context.ExeName, AppName = context.AppName, WindowTitle = context.WindowTitle,
             CleanedTranscript = cleaned, CommittedText = string.IsNullOrEmpty(committedText) ? null : committedText, SessionId = sessionId,

@@ -18,5 +18,5 @@ public sealed record DictionaryTerm
     public string Term { get; init; } = "";
 
     [JsonIgnore]
-    public string Id => Term + Hint;
+    public string Id => Term + "\0" + Hint;
 }

@@ -32,7 +32,7 @@ public sealed class SnippetStore : IDisposable
     public string FilePath => _file.Path;
     public event Action? Changed;
 
-    /// <summary>Fresh snapshot; re-reads only when the file mtime advanced.</summary>
+    /// <summary>Fresh snapshot; re-reads only when the file mtime changed.</summary>
     public IReadOnlyList<Snippet> Current()
     {
         Reload();
@@ -116,14 +116,14 @@ public sealed class SnippetStore : IDisposable
         return result;
     }
 
-    /// <summary>Re-reads when the mtime advanced; true when it did. A missing or
+    /// <summary>Re-reads when the mtime changed; true when it did. A missing or
     /// corrupt file reads as empty rather than throwing into the decode path.</summary>
     private bool Reload()
     {
         lock (_lock)
         {
             var mtime = File.Exists(_file.Path) ? File.GetLastWriteTimeUtc(_file.Path) : DateTime.MinValue;
-            if (mtime <= _mtime) return false;
+            if (mtime == _mtime) return false;
             _mtime = mtime;
             _snippets = _file.Load()?.Snippets ?? new List<Snippet>();
             return true;

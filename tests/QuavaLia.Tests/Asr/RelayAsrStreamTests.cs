@@ -45,6 +45,19 @@ public class RelayAsrStreamTests
         Assert.Equal("""{"action":"finish"}""", sent.Items[^1]);
     }
 
+    [Fact]
+    public async Task ReleasedBeforeStartedStillSendsTheHeldBackAudio()
+    {
+        using var device = await SignedInAsync();
+        await using var session = Client(device).CreateSession([])!;
+
+        _ = session.StartAsync();
+        session.SendAudio(new byte[16000]);
+        var result = await session.FinishAsync().WaitAsync(Wait);
+
+        Assert.Equal(("0.5 seconds of audio", AsrFailure.None), (result.Text, result.Failure));
+    }
+
     [Theory]
     [InlineData("signed out", AsrFailure.Unauthorized)]
     [InlineData("quota used up", AsrFailure.QuotaExceeded)]

@@ -39,7 +39,7 @@ public sealed class DictionaryStore : IDisposable
         lock (_lock)
         {
             var mtime = File.Exists(_file.Path) ? File.GetLastWriteTimeUtc(_file.Path) : DateTime.MinValue;
-            if (mtime > _mtime)
+            if (mtime != _mtime)
             {
                 _mtime = mtime;
                 var loaded = _file.Load();

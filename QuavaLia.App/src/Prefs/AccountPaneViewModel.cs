@@ -155,8 +155,8 @@ public sealed partial class AccountPaneViewModel : ObservableObject, IDisposable
         try
         {
             var invite = Invite.Code;
-            var rb = await _account.VerifyLoginCodeAsync(Email, Code, invite); // 不返 referral 也算成功
-            ReferralNote = invite.Length > 0 && rb is not null ? ReferralStore.BindNote(rb) : "";
+            var referralBind = await _account.VerifyLoginCodeAsync(Email, Code, invite); // 不返 referral 也算成功
+            ReferralNote = invite.Length > 0 && referralBind is not null ? ReferralStore.BindNote(referralBind) : "";
             Code = "";
             Invite.Reset();
             CodeSent = false;

@@ -66,7 +66,7 @@ public sealed class CrossPasteIllustration : Grid
         Unloaded += (_, _) => _timer.Stop();
     }
 
-    private static bool Still => QuavaLia.App.Theme.Motion.ReduceMotion;
+    private static bool Still => AppMotion.ReduceMotion;
 
     private static FrameworkElement Laptop()
     {

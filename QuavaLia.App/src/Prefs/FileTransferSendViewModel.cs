@@ -81,7 +81,7 @@ public sealed partial class FileTransferSendViewModel : ObservableObject
             var fi = new FileInfo(p);
             if (!fi.Exists) continue;
             var row = new TransferRow(p, fi.Name, fi.Length);
-            if (fi.Length > 4L * 1024 * 1024 * 1024)
+            if (fi.Length > LanProtocol.MaxBodyBytes)
             {
                 row.Message = L.TransferOverLanLimit;
                 row.Status = TransferRowStatus.TooLarge;

@@ -1,14 +1,14 @@
 namespace QuavaLia.App.Prefs;
 
 /// <summary>
-/// The five states a <see cref="HotkeyChip"/> can be in (VFP-4), reduced to pure data so the logic is
-/// unit-testable with no control instantiated (macos <c>HotkeyChip.State</c> + <c>label</c> + <c>display</c>,
-/// §6.21 #22). <paramref name="Text"/> is already final — the <c>HotkeyChip_*</c> string in the current
+/// The five states a <see cref="HotkeyChip"/> can be in, reduced to pure data so the logic is
+/// unit-testable with no control instantiated (macos <c>HotkeyChip.State</c> + <c>label</c> + <c>display</c>).
+/// <paramref name="Text"/> is already final — the <c>HotkeyChip_*</c> string in the current
 /// language, formatted for the hotkey where it embeds one. The chip never SHOWS Recording: it shows the
 /// current hotkey / Unset, and enters recording when clicked, swapping in place.
 /// </summary>
 public sealed record HotkeyChipState(
-    string Text,          // VFP-4 P3: the chip shows the CURRENT hotkey (or "Set…"), never "Press…"
+    string Text,          // the chip shows the CURRENT hotkey (or "Set…"), never "Press…"
     bool IsRecording,
     bool IsUnset,
     bool IsConflict,

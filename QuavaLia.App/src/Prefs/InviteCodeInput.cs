@@ -65,7 +65,7 @@ public sealed partial class InviteCodeInput : ObservableObject
         var seq = ++_seq;
         State = 0;
         Note = "";
-        if (code.Length < 6) return;
+        if (code.Length < ReferralStore.LookupMinLength) return;
         OpsReferralLookup result;
         try
         {

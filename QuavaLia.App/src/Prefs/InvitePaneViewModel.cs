@@ -42,16 +42,16 @@ public sealed partial class InvitePaneViewModel : ObservableObject, IDisposable
         _ = LoadAsync();
     }
 
-    private OpsReferralOverview? O => _referral.Overview;
+    private OpsReferralOverview? Overview => _referral.Overview;
 
     // ── 状态 ─────────────────────────────────────────────────
 
     public bool IsSignedIn => _account.IsSignedIn;
     public bool ShowNeedLogin => !IsSignedIn;
-    public bool ShowMainPage => IsSignedIn && O is not null && !ShowRecords;
-    public bool ShowRecordsPage => IsSignedIn && O is not null && ShowRecords;
-    public bool ShowLoading => IsSignedIn && O is null && (Loading || !_referral.LoadFailed);
-    public bool ShowFailed => IsSignedIn && O is null && !Loading && _referral.LoadFailed;
+    public bool ShowMainPage => IsSignedIn && Overview is not null && !ShowRecords;
+    public bool ShowRecordsPage => IsSignedIn && Overview is not null && ShowRecords;
+    public bool ShowLoading => IsSignedIn && Overview is null && (Loading || !_referral.LoadFailed);
+    public bool ShowFailed => IsSignedIn && Overview is null && !Loading && _referral.LoadFailed;
 
     [ObservableProperty]
     private bool _loading;
@@ -65,21 +65,21 @@ public sealed partial class InvitePaneViewModel : ObservableObject, IDisposable
 
     // ── 主信息 ───────────────────────────────────────────────
 
-    public string Code => O?.Code ?? "";
-    public string Link => O?.Link ?? "";
+    public string Code => Overview?.Code ?? "";
+    public string Link => Overview?.Link ?? "";
 
-    public bool HasInvitedBy => O?.InvitedBy is not null;
+    public bool HasInvitedBy => Overview?.InvitedBy is not null;
     public string InvitedByTitle =>
-        O?.InvitedBy is { } by ? L.InviteInvitedBy(by.Name) : "";
-    public string InvitedBySub => O?.InvitedBy is { } by
+        Overview?.InvitedBy is { } by ? L.InviteInvitedBy(by.Name) : "";
+    public string InvitedBySub => Overview?.InvitedBy is { } by
         ? (by.RewardDays > 0 ? L.InviteInvitedByGranted(by.RewardDays) : L.InviteInvitedByVoid)
         : "";
 
     // ── 统计 ─────────────────────────────────────────────────
 
-    public string StatRegistered => Num(O?.Stats.Registered);
-    public string StatQualified => Num(O?.Stats.Qualified);
-    public string StatRewardedDays => Num(O?.Stats.RewardedDays);
+    public string StatRegistered => Num(Overview?.Stats.Registered);
+    public string StatQualified => Num(Overview?.Stats.Qualified);
+    public string StatRewardedDays => Num(Overview?.Stats.RewardedDays);
     public string StatRewardedDaysWithUnit => StatRewardedDays + " " + L.InviteDaysUnit;
 
     // ── 进度条 ───────────────────────────────────────────────
@@ -88,19 +88,19 @@ public sealed partial class InvitePaneViewModel : ObservableObject, IDisposable
     {
         get
         {
-            var o = O;
+            var o = Overview;
             if (o is null) return Array.Empty<bool>();
             return Enumerable.Range(0, o.FriendsPerReward).Select(i => i < ReferralStore.ProgressFilled(o)).ToList();
         }
     }
 
-    public int ProgressSegmentCount => O?.FriendsPerReward ?? 3;
+    public int ProgressSegmentCount => Overview?.FriendsPerReward ?? 3;
 
-    public string ProgressText => O is { } o ? ReferralStore.ProgressText(o) : "";
+    public string ProgressText => Overview is { } o ? ReferralStore.ProgressText(o) : "";
 
     // ── 绑定邀请号卡 ─────────────────────────────────────────
 
-    public bool ShowBindCard => O is { InvitedBy: null, CanBind: true };
+    public bool ShowBindCard => Overview is { InvitedBy: null, CanBind: true };
 
     private string _bindCode = "";
     public string BindCode
@@ -136,15 +136,15 @@ public sealed partial class InvitePaneViewModel : ObservableObject, IDisposable
 
     // ── 已邀请列表 ───────────────────────────────────────────
 
-    public string RecordsSummary => O is { } o ? ReferralStore.RecordsSummary(o) : "";
-    public bool HasFriends => O?.Friends is { Count: > 0 };
+    public string RecordsSummary => Overview is { } o ? ReferralStore.RecordsSummary(o) : "";
+    public bool HasFriends => Overview?.Friends is { Count: > 0 };
     public bool HasNoFriends => !HasFriends;
 
     public IReadOnlyList<InviteFriendItem> Friends
     {
         get
         {
-            var o = O;
+            var o = Overview;
             if (o is null) return Array.Empty<InviteFriendItem>();
             return o.Friends.Select((f, i) => InviteFriendItem.From(f, o.QualifyChars, i == 0)).ToList();
         }

@@ -131,7 +131,7 @@ public sealed class MembershipCardView : Grid
 
     private void OnLanguageChanged()
     {
-        Dispatcher.BeginInvoke((Action)InvalidateMeasure);
+        Dispatcher.BeginInvoke(InvalidateMeasure);
     }
 
     public string Tier
@@ -299,8 +299,8 @@ public sealed class MembershipCardView : Grid
 
             var brand = Text(L.MembershipCardBrand, 11 * _s, FontWeights.Bold, title, 0);
             var parenthetical = Text(_ultra ? L.MembershipCardUltraTitle : L.MembershipCardProTitle, 6 * _s, FontWeights.Medium, subtitle, 3 * _s);
-            var top1 = Math.Max(Math.Max(11 * _s, brand.Height), parenthetical.Height + 2.5 * _s);
-            var titleCenterY = top + top1 / 2;
+            var titleRowHeight = Math.Max(Math.Max(11 * _s, brand.Height), parenthetical.Height + 2.5 * _s);
+            var titleCenterY = top + titleRowHeight / 2;
             _dc.DrawRoundedRectangle(new SolidColorBrush(barColor), null,
                 new Rect(left, titleCenterY - 5.5 * _s, 2 * _s, 11 * _s), _s, _s);
             var x = left + 2 * _s + 6 * _s;
@@ -319,15 +319,15 @@ public sealed class MembershipCardView : Grid
             days.DrawAt(_dc, pill.X + 7 * _s, pill.Y + 3.5 * _s);
             valid.DrawAt(_dc, right - dateWidth + (dateWidth - valid.Width) / 2, pill.Bottom + 3.5 * _s);
 
-            var top2 = Math.Max(top1, pill.Height + 3.5 * _s + valid.Height);
+            var headerHeight = Math.Max(titleRowHeight, pill.Height + 3.5 * _s + valid.Height);
             var planText = Text(_ultra ? L.MembershipCardUltra : L.MembershipCardPro, 14 * _s, FontWeights.Medium, title, 6.5 * _s);
             var levelText = Text(L.MembershipCardPremium, 4.5 * _s, FontWeights.Medium, subtitle, 3 * _s);
             var tallStack = planText.Height + 4.5 * _s + levelText.Height;
             var footerText = Text(_owner.StatusLabel, 7.5 * _s, FontWeights.Medium, title, 0);
             var iconSize = (_ultra ? 12.0 : 10.0) * _s;
             var footerHeight = Math.Max(Math.Max(iconSize, footerText.Height), (_ultra ? 24.0 : 20.0) * _s);
-            var available = Math.Max(0, bottom - top - top2 - tallStack - footerHeight);
-            var stackY = top + top2 + available / 2;
+            var available = Math.Max(0, bottom - top - headerHeight - tallStack - footerHeight);
+            var stackY = top + headerHeight + available / 2;
             planText.DrawAt(_dc, left, stackY);
             levelText.DrawAt(_dc, left, stackY + planText.Height + 4.5 * _s);
 

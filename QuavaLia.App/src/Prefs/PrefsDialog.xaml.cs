@@ -11,7 +11,7 @@ namespace QuavaLia.App.Prefs;
 /// the preferences window rather than a native OS window.
 public partial class PrefsDialog : UserControl
 {
-    private System.Action<string> _onConfirm = null!;
+    private System.Action<string>? _onConfirm;
     private System.Action? _onCancel;
 
     private PrefsDialog()
@@ -62,7 +62,7 @@ public partial class PrefsDialog : UserControl
         MessageText.Text = message;
         MessageText.Visibility = message.Length == 0 ? Visibility.Collapsed : Visibility.Visible;
         ConfirmButton.Content = confirmLabel;
-        _onConfirm = onConfirm!;
+        _onConfirm = onConfirm;
     }
 
     private void OnCancel(object sender, RoutedEventArgs e)

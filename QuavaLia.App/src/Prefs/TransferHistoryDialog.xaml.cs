@@ -9,7 +9,7 @@ using QuavaLia.Core.Storage;
 namespace QuavaLia.App.Prefs;
 
 /// <summary>
-/// P2.P1 传输记录 page（<c>TransferHistoryView</c>，全屏页）. Top bar: back chevron + title + 清空;
+/// 传输记录 page（<c>TransferHistoryView</c>，全屏页）. Top bar: back chevron + title + 清空;
 /// list of day cards; click opens / 右键-or-Reveal selects. Back is via the
 /// chevron (no Cancel button, mirroring macOS's chevron-only page).
 /// </summary>
@@ -28,7 +28,7 @@ public partial class TransferHistoryDialog : UserControl
         InitializeComponent();
         // The VM is created on Loaded (not in the ctor): a UserControl sits in the visual tree even
         // while the host is CLOSED, so a ctor-time VM would pin this instance alive via the store's
-        // Changed handler forever (VFP-4 P1 MUST-FIX). It's disposed on Unloaded — after which no
+        // Changed handler forever. It's disposed on Unloaded — after which no
         // store change can reach us, so we dispose in place with no pin and no leak.
         Loaded += (_, _) => DataContext = _vm ?? (_vm = new TransferHistoryViewModel(_store));
         Unloaded += (_, _) => { _vm?.Dispose(); _vm = null; };
@@ -37,11 +37,11 @@ public partial class TransferHistoryDialog : UserControl
     private void OnDoneClick(object sender, RoutedEventArgs e) => _back();   // (Done button)
 
     /// <summary>
-    /// AC12 顶部 "清空" — confirm modal. Confirm clears the store and re-opens the list; dismiss re-opens the list.
+    /// 顶部 "清空" — confirm modal. Confirm clears the store and re-opens the list; dismiss re-opens the list.
     /// </summary>
     private void OnClearClick(object sender, RoutedEventArgs e)
     {
-        var host = PreferencesModal.HostOf(this);             // (ContentPanel, AC12)
+        var host = PreferencesModal.HostOf(this);             // (ContentPanel)
         host?.Open(PrefsDialog.Confirm(
             L.TransferHistoryClearConfirm,
             L.TransferHistoryClearNote,
@@ -52,7 +52,7 @@ public partial class TransferHistoryDialog : UserControl
 
     /// <summary>
     /// Click a row (not its Reveal button) → open the file if it still exists; otherwise a tiny
-    /// "can't open it" modal alert (AC10). Nothing to open → no-op.
+    /// "can't open it" modal alert. Nothing to open → no-op.
     /// </summary>
     private void OnRowClick(object sender, MouseButtonEventArgs e)
     {
@@ -93,7 +93,7 @@ public partial class TransferHistoryDialog : UserControl
     }
 
     /// <summary>
-    /// AC10 缺失: a small inline alert swaps in over the LIST (PrefsDialog.Notice → ModalHost.ContentPanel);
+    /// 缺失: a small inline alert swaps in over the LIST (PrefsDialog.Notice → ModalHost.ContentPanel);
     /// OK re-opens the history page. Never dropped from the list.
     /// </summary>
     private void ShowMissing()

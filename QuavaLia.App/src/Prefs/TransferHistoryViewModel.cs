@@ -41,7 +41,7 @@ public sealed partial class TransferHistoryViewModel : ObservableObject, IDispos
             .ToList();
     }
 
-    /// <summary>Today / Yesterday / date — reusing the existing P0 L keys.</summary>
+    /// <summary>Today / Yesterday / date — reusing the existing L keys.</summary>
     private static string DayTitle(TransferDay d) => d.Kind switch
     {
         TransferDayKind.Today => L.TransferHistoryToday,

@@ -8,7 +8,7 @@ using QuavaLia.Core.Localization;
 namespace QuavaLia.App.Prefs;
 
 /// <summary>
-/// P3.2 额度面板 (<c>AccountPaneView.swift</c> cards + billing strip). Binds to the Account pane VM.
+/// 额度面板 (<c>AccountPaneView.swift</c> cards + billing strip). Binds to the Account pane VM.
 /// Delete-card uses a simple confirm alert (<see cref="PrefsDialog.Confirm"/>, shown via <c>PreferencesModal.ShowDialog</c>).
 /// </summary>
 public partial class WalletView : UserControl

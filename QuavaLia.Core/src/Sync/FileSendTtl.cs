@@ -51,7 +51,7 @@ public sealed class FileSendBatch
     {
         var info = new FileInfo(filePath);
         var size = info.Length;
-        if (size > 4L * 1024 * 1024 * 1024)
+        if (size > LanProtocol.MaxBodyBytes)
             return new FileSendOutcome(TransferSendStatus.OverLanLimit, "", false, null);
 
         // LAN first. The peer is looked up once per batch; if it is there the file goes straight to it.

@@ -6,7 +6,7 @@ namespace QuavaLia.App.Prefs;
 
 /// <summary>
 /// One <see cref="TransferRecord"/>, pre-rendered for the history list. Display-only formatting
-/// (size/time/status text) lives here (P0 AC7/AC15); the record itself is never mutated.
+/// (size/time/status text) lives here; the record itself is never mutated.
 /// </summary>
 public sealed record TransferRecordItem(TransferRecord Record)     // (one row per record)
 {

@@ -87,7 +87,7 @@ public sealed partial class DevicesPaneViewModel : ObservableObject, IDisposable
     public async Task RenameAsync(DeviceRowItem d, string name)
     {
         var clean = name.Trim();
-        if (clean.Length > 64) clean = clean[..64];
+        if (clean.Length > DeviceRegistry.MaxNameLength) clean = clean[..DeviceRegistry.MaxNameLength];
         if (clean.Length == 0 || clean == d.Name) return;
         try
         {

@@ -40,7 +40,7 @@ public partial class HotkeyStep : UserControl
             GreenDot,
             OpacityProperty,
             vm.TriggeredRecently ? 1.0 : 0.0,
-            animate ? 0.14 : 0);
+            animate ? Motion.Micro : 0);
         RecordingDot.Visibility = vm.IsRecordingHotkey ? Visibility.Visible : Visibility.Collapsed;
         KeyboardIcon.Visibility = vm.IsRecordingHotkey ? Visibility.Collapsed : Visibility.Visible;
     }

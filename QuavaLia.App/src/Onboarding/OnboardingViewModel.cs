@@ -21,32 +21,32 @@ public sealed partial class OnboardingViewModel : ObservableObject
 {
     public const int StepCount = 4;
 
-    private readonly OnboardingDependencies _d;
+    private readonly OnboardingDependencies _deps;
     private readonly DispatcherTimer _ticker = new()
     {
         // Drives the two countdowns, so it must be lively — but it is started only while the window is
         // visible, so a hidden guide spends no wakeups.
-        Interval = System.TimeSpan.FromSeconds(1),
+        Interval = TimeSpan.FromSeconds(1),
     };
     private readonly Dispatcher _dispatcher;
     public event Action? FinishRequested;
 
     public OnboardingViewModel(OnboardingDependencies deps)
     {
-        _d = deps;
+        _deps = deps;
         _dispatcher = Dispatcher.CurrentDispatcher;
         Invite = new InviteCodeInput(deps.Referral);
         _ticker.Tick += (_, _) => Tick();
-        _d.Account.PropertyChanged += OnAccountChanged;
-        _d.Preferences.PropertyChanged += OnPreferencesChanged;
+        _deps.Account.PropertyChanged += OnAccountChanged;
+        _deps.Preferences.PropertyChanged += OnPreferencesChanged;
         // The watchdog/pipeline fire off the main thread → marshal before touching observable state.
-        _d.Demo.Changed += () => _dispatcher.BeginInvoke(new Action(RefreshDemo));
-        Strings.LanguageChanged += () => _dispatcher.BeginInvoke(new Action(() =>
+        _deps.Demo.Changed += () => _dispatcher.BeginInvoke(RefreshDemo);
+        Strings.LanguageChanged += () => _dispatcher.BeginInvoke(() =>
         {
             OnPropertyChanged(string.Empty);
             Invite.RefreshTexts();
             RefreshDemo();
-        }));
+        });
     }
 
     // ---- step engine -------------------------------------------------------------------------------
@@ -58,7 +58,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
     /// <summary>The hosting window's Visibility — owned by the VM; changing it re-syncs activity.</summary>
     [ObservableProperty] private bool _isWindowVisible;
 
-    public bool IsBlockedOnSignUp => Step == 0 && !_d.Account.IsSignedIn;
+    public bool IsBlockedOnSignUp => Step == 0 && !_deps.Account.IsSignedIn;
     public bool CanGoBack => Step > 0;
     public string CtaText => Step == StepCount - 1 ? L.OnbFinish : L.OnbContinue;
 
@@ -84,7 +84,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
     [RelayCommand]
     private void Finish()
     {
-        _d.Preferences.DidCompleteOnboarding = true;
+        _deps.Preferences.DidCompleteOnboarding = true;
         FinishRequested?.Invoke();
     }
 
@@ -100,14 +100,14 @@ public sealed partial class OnboardingViewModel : ObservableObject
             if (IsRecordingHotkey) StopHotkeyCapture();
         }
         var onDemo = visible && Step == 3;
-        if (onDemo && !_d.Demo.Active)
+        if (onDemo && !_deps.Demo.Active)
         {
-            _d.Demo.Reset();
-            _d.Demo.Active = true;
+            _deps.Demo.Reset();
+            _deps.Demo.Active = true;
         }
-        else if (!onDemo && _d.Demo.Active)
+        else if (!onDemo && _deps.Demo.Active)
         {
-            _d.Demo.Active = false;
+            _deps.Demo.Active = false;
         }
         if (visible && Step == 1) RefreshPermissions();
         RefreshDemo(); // re-asserting Active must not strand a frozen "result" view
@@ -136,13 +136,13 @@ public sealed partial class OnboardingViewModel : ObservableObject
     private void OnPreferencesChanged(object? sender, PropertyChangedEventArgs e)
     {
         if (e.PropertyName != nameof(QuavaLia.Core.Storage.Preferences.HotkeyConfig)) return;
-        _dispatcher.BeginInvoke(new Action(() =>
+        _dispatcher.BeginInvoke(() =>
         {
             OnPropertyChanged(nameof(HotkeyName));
             OnPropertyChanged(nameof(HotkeyRecommend));
             OnPropertyChanged(nameof(DemoBlurb));
             RefreshDemo();
-        }));
+        });
     }
 
     // ---- step 1 · sign-up ---------------------------------------------------------------------------
@@ -155,8 +155,8 @@ public sealed partial class OnboardingViewModel : ObservableObject
 
     public bool HasReferralNote => ReferralNote.Length > 0;
 
-    public bool IsSignedIn => _d.Account.IsSignedIn;
-    public string SignedInEmail => _d.Account.Email;
+    public bool IsSignedIn => _deps.Account.IsSignedIn;
+    public string SignedInEmail => _deps.Account.Email;
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(CanSend))]
     private string _email = "";
@@ -208,7 +208,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
         ErrorText = "";
         try
         {
-            await _d.Account.SendLoginCodeAsync(Email.Trim());
+            await _deps.Account.SendLoginCodeAsync(Email.Trim());
             CodeSent = true;
             ResendLeft = 60;
             ExpiryLeft = 600;
@@ -228,7 +228,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
         try
         {
             var invite = Invite.Code;
-            var bind = await _d.Account.VerifyLoginCodeAsync(Email.Trim(), Code.Trim(), invite);
+            var bind = await _deps.Account.VerifyLoginCodeAsync(Email.Trim(), Code.Trim(), invite);
             ReferralNote = invite.Length > 0 && bind is not null ? ReferralStore.BindNote(bind) : "";
             // The session persists asynchronously → IsSignedIn flips → OnAccountChanged updates the guide.
             Invite.Reset();
@@ -254,22 +254,22 @@ public sealed partial class OnboardingViewModel : ObservableObject
 
     private void RefreshPermissions()
     {
-        MicGranted = _d.IsMicrophoneAllowed();
-        AutostartEnabled = _d.Startup.IsEnabled;
+        MicGranted = _deps.IsMicrophoneAllowed();
+        AutostartEnabled = _deps.Startup.IsEnabled;
     }
 
     [RelayCommand]
     private void RequestMic()
     {
-        if (!MicGranted) _d.Shell.OpenMicrophonePrivacySettings();
+        if (!MicGranted) _deps.Shell.OpenMicrophonePrivacySettings();
         // (No in-app prompt exists — the data path opens the device per dictation.)
     }
 
     [RelayCommand]
     private void ToggleAutostart()
     {
-        _d.Startup.SetEnabled(!AutostartEnabled);
-        AutostartEnabled = _d.Startup.IsEnabled; // re-read — a blocked write must leave the toggle off
+        _deps.Startup.SetEnabled(!AutostartEnabled);
+        AutostartEnabled = _deps.Startup.IsEnabled; // re-read — a blocked write must leave the toggle off
     }
 
     // ---- step 3 · try the shortcut (chosen the same way the Prefs shortcut tab chooses it) ----------
@@ -278,7 +278,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
     private bool _listening;
     private DispatcherTimer? _triggerTimer;
 
-    public string HotkeyName => HotkeyDisplay.DisplayName(_d.Preferences.HotkeyConfig);
+    public string HotkeyName => HotkeyDisplay.DisplayName(_deps.Preferences.HotkeyConfig);
     public string HotkeyRecommend => L.OnbHotkeyRecommend(HotkeyName);
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(ChangeButtonText))]
@@ -294,7 +294,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
         {
             _capture = new HotkeyCaptureSession();
             IsRecordingHotkey = true;
-            _d.SetHotkeyCaptureActive(true); // arms the keyboard-level hook
+            _deps.SetHotkeyCaptureActive(true); // arms the keyboard-level hook
         }
     }
 
@@ -302,19 +302,19 @@ public sealed partial class OnboardingViewModel : ObservableObject
     {
         _capture = null;
         IsRecordingHotkey = false;
-        _d.SetHotkeyCaptureActive(false);
+        _deps.SetHotkeyCaptureActive(false);
     }
 
     private void SetKeyboardListening(bool on)
     {
         if (on == _listening) return;
         _listening = on;
-        if (on) _d.Keyboard.KeyEvent += OnKeyEvent;
-        else _d.Keyboard.KeyEvent -= OnKeyEvent;
+        if (on) _deps.Keyboard.KeyEvent += OnKeyEvent;
+        else _deps.Keyboard.KeyEvent -= OnKeyEvent;
     }
 
     /// <summary>The OS hook thread — never touch state here.</summary>
-    private void OnKeyEvent(KeyEvent e) => _dispatcher.BeginInvoke(new Action(() => HandleKey(e)));
+    private void OnKeyEvent(KeyEvent e) => _dispatcher.BeginInvoke(() => HandleKey(e));
 
     /// <summary>The guide borrows the keyboard watch while on its shortcut step.
     /// A full capture session owns the key — same single owner as the Prefs tab.</summary>
@@ -326,7 +326,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
             if (active.Process(e) is { } captured)
             {
                 // Only the chord changes here — the trigger mode keeps its current value.
-                _d.Preferences.HotkeyConfig = captured with { Trigger = _d.Preferences.HotkeyConfig.Trigger };
+                _deps.Preferences.HotkeyConfig = captured with { Trigger = _deps.Preferences.HotkeyConfig.Trigger };
                 StopHotkeyCapture();
             }
             return;
@@ -338,7 +338,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
     /// binding matches on any of its modifiers.</summary>
     private bool MatchesCurrentBinding(int vk)
     {
-        var cfg = _d.Preferences.HotkeyConfig;
+        var cfg = _deps.Preferences.HotkeyConfig;
         return cfg.IsModifierOnly
             ? (Vk.ToModifier(vk) & cfg.Modifiers) != 0
             : vk == cfg.Vk;
@@ -354,7 +354,7 @@ public sealed partial class OnboardingViewModel : ObservableObject
 
     private DispatcherTimer CreateTriggerTimer()
     {
-        var t = new DispatcherTimer { Interval = System.TimeSpan.FromSeconds(0.6) };
+        var t = new DispatcherTimer { Interval = TimeSpan.FromSeconds(0.6) };
         t.Tick += (_, _) => { t.Stop(); TriggeredRecently = false; };
         return t;
     }
@@ -377,13 +377,13 @@ public sealed partial class OnboardingViewModel : ObservableObject
     [RelayCommand]
     private void DemoAgain()
     {
-        _d.Demo.Reset();
+        _deps.Demo.Reset();
     }
 
     /// <summary>Marshal + project the demo's state into the observable texts.</summary>
     private void RefreshDemo()
     {
-        var demo = _d.Demo;
+        var demo = _deps.Demo;
         DemoStage = demo.Stage;
         DemoLabel = demo.Stage switch
         {

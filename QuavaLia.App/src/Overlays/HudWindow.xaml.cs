@@ -117,8 +117,8 @@ public sealed partial class HudWindow : OverlayWindow, IHud
         FrameworkElement next = Populate(state);
         var (width, height) = PreferredSize(state);
         bool animate = wasVisible && !Motion.ReduceMotion;
-        Motion.Animate(Panel, WidthProperty, width, animate ? 0.14 : 0);
-        Motion.Animate(Panel, HeightProperty, height, animate ? 0.14 : 0);
+        Motion.Animate(Panel, WidthProperty, width, animate ? Motion.Micro : 0);
+        Motion.Animate(Panel, HeightProperty, height, animate ? Motion.Micro : 0);
         SwitchView(next, crossfade: wasVisible);
 
         Waveform.Stop();
@@ -201,9 +201,9 @@ public sealed partial class HudWindow : OverlayWindow, IHud
 
         next.BeginAnimation(OpacityProperty, null);
         next.Opacity = 0;
-        Motion.Animate(next, OpacityProperty, 1, 0.14);
+        Motion.Animate(next, OpacityProperty, 1, Motion.Micro);
         if (prev is not null)
-            Motion.Animate(prev, OpacityProperty, 0, 0.14, completed: () =>
+            Motion.Animate(prev, OpacityProperty, 0, Motion.Micro, completed: () =>
             {
                 if (!ReferenceEquals(_visibleView, prev))
                     prev.Visibility = Visibility.Collapsed;

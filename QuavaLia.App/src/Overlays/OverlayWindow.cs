@@ -114,7 +114,7 @@ public class OverlayWindow : Window
                 x = centerX - w / 2d;
                 y = work.Top + work.Height / 2d + inset - h / 2d;
                 break;
-            default: // WorkAreaBottomRight
+            default: // TopRight
                 x = work.Right - inset - w;
                 y = work.Top + inset;
                 break;

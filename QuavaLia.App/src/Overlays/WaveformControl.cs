@@ -32,9 +32,6 @@ public sealed class WaveformControl : FrameworkElement
     private readonly Stopwatch _clock = Stopwatch.StartNew();
     private bool _running;
 
-    public WaveformControl()
-    {
-    }
 
     public Func<float>? Level { get; set; }
 

@@ -154,7 +154,7 @@ public partial class MainWindow : Window
         int value = dark ? 1 : 0;
         int hr = NativeMethods.SetDwmInt(_hwnd, NativeMethods.DWMWA_USE_IMMERSIVE_DARK_MODE, value);
         if (hr != 0)
-            NativeMethods.SetDwmInt(_hwnd, NativeMethods.DWMWA_USE_IMMERSIVE_DARK_MODE_OLD, value);
+            NativeMethods.SetDwmInt(_hwnd, NativeMethods.DWMWA_USE_IMMERSIVE_DARK_MODE_BEFORE_20H1, value);
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ public sealed partial class SidebarViewModel : ObservableObject
 
     [ObservableProperty] private MainPage _selectedPage;
 
-    /// <summary>Menu badge candidate tally, pushed in by <see cref="MainWindowViewModel"/>.</summary>
+    /// <summary>Menu badge candidate tally, pushed in by <see cref="Composition.SidebarBinder"/>.</summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasCandidates))]
     private int _candidateCount;

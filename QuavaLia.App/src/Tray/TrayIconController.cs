@@ -176,7 +176,7 @@ public sealed class TrayIconController : IDisposable
     private void RefreshLabels()
     {
         foreach (var (mi, key) in _labels) mi.Header = Strings.Get(key);
-        _versionItem.Header = L.MenuVersion(Core.Diagnostics.AppVersion.Current.Marketing);
+        _versionItem.Header = L.MenuVersion(AppVersion.Current.Marketing);
     }
 
     /// 有待恢复的失败时显示恢复项；没有原始转写（识别阶段失败）时不显示"粘贴原文"。

@@ -22,8 +22,7 @@ public partial class UpdateAvailableWindow : Window, IUpdateAvailable
         InitializeComponent();
         WindowChromeHelper.Attach(this);
         _updates = updates;
-        var current = CurrentItem;
-        MessageText.Text = L.UpdateAvailableMessage(DisplayVersion(current), currentVersion);
+        MessageText.Text = L.UpdateAvailableMessage(DisplayVersion(CurrentItem), currentVersion);
         BuildNotes();
 
         CloseButton.Click += (_, _) => Close();
@@ -53,20 +52,20 @@ public partial class UpdateAvailableWindow : Window, IUpdateAvailable
     void BuildNotes()
     {
         var lang = Strings.Language;
-        bool first = false;
+        bool hasNotes = false;
         foreach (var item in _updates)
         {
             var note = ReleaseNotesCatalog.TryParseAppcastDescription(item.Description);
             if (note == null) continue;
 
-            if (first)
+            if (hasNotes)
             {
                 // 版本之间的分隔线
                 var divider = new Border { Height = 1, Margin = new Thickness(0, 14, 0, 14) };
                 divider.SetResourceReference(Border.BackgroundProperty, "HairlineBrush");
                 NotesPanel.Children.Add(divider);
             }
-            first = true;
+            hasNotes = true;
 
             var head = new DockPanel();
             var ver = Text("v" + DisplayVersion(item), 12, "TertiaryTextBrush");
@@ -105,7 +104,7 @@ public partial class UpdateAvailableWindow : Window, IUpdateAvailable
             }
         }
 
-        if (!first) NotesSection.Visibility = Visibility.Collapsed;
+        if (!hasNotes) NotesSection.Visibility = Visibility.Collapsed;
     }
 
     TextBlock Text(string text, double size, string brushKey)

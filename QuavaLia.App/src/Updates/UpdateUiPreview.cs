@@ -15,13 +15,13 @@ internal static class UpdateUiPreview
 
     public static void Show()
     {
-        var current = Core.Diagnostics.AppVersion.Current.Marketing;
+        var current = AppVersion.Current.Marketing;
         var note = ReleaseNotesCatalog.Latest;
 
         // Version 取比当前 Build 高一号，像一次真更新
         var fake = new AppCastItem
         {
-            Version = (Core.Diagnostics.AppVersion.Current.Build + 1).ToString(CultureInfo.InvariantCulture),
+            Version = (AppVersion.Current.Build + 1).ToString(CultureInfo.InvariantCulture),
             ShortVersion = note?.Version ?? current,
             Description = note is null ? null : JsonSerializer.Serialize(note, new JsonSerializerOptions
             {

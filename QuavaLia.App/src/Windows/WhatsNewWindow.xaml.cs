@@ -15,7 +15,7 @@ public partial class WhatsNewWindow : Window
     const double SelectSeconds = 0.15;
     ReleaseNote? _current;
     string _selected = "";
-    readonly Dictionary<string, (Border bar, UIElement center, UIElement note)> _rows = new();
+    readonly Dictionary<string, (Border bar, UIElement selectedTitle, UIElement plainTitle)> _rows = new();
 
     public WhatsNewWindow(IShell shell)
     {
@@ -90,12 +90,12 @@ public partial class WhatsNewWindow : Window
         var oldSelected = _selected;
         _selected = version;
         Render();
-        foreach (var font in new[] { oldSelected, version })
+        foreach (var rowVersion in new[] { oldSelected, version })
         {
-            if (_rows.TryGetValue(font, out var row))
+            if (_rows.TryGetValue(rowVersion, out var row))
             {
-                SetRow(row, font == oldSelected, 0);   // pin each to its own state
-                SetRow(row, font == version, SelectSeconds);
+                SetRow(row, rowVersion == oldSelected, 0);   // pin each to its own state
+                SetRow(row, rowVersion == version, SelectSeconds);
             }
         }
     }
@@ -103,11 +103,11 @@ public partial class WhatsNewWindow : Window
     static readonly System.Windows.Media.Animation.KeySpline EaseInOut =
         new(0.42, 0, 0.58, 1);
 
-    static void SetRow((Border bar, UIElement center, UIElement note) row, bool selected, double seconds)
+    static void SetRow((Border bar, UIElement selectedTitle, UIElement plainTitle) row, bool selected, double seconds)
     {
         Theme.Motion.Animate(row.bar, UIElement.OpacityProperty, selected ? 1.0 : 0.0, seconds, EaseInOut);
-        Theme.Motion.Animate(row.center, UIElement.OpacityProperty, selected ? 1.0 : 0.0, seconds, EaseInOut);
-        Theme.Motion.Animate(row.note, UIElement.OpacityProperty, selected ? 0.0 : 1.0, seconds, EaseInOut);
+        Theme.Motion.Animate(row.selectedTitle, UIElement.OpacityProperty, selected ? 1.0 : 0.0, seconds, EaseInOut);
+        Theme.Motion.Animate(row.plainTitle, UIElement.OpacityProperty, selected ? 0.0 : 1.0, seconds, EaseInOut);
     }
 
     Button TimelineRow(ReleaseNote n, bool selected, UiLanguage lang)
@@ -122,10 +122,10 @@ public partial class WhatsNewWindow : Window
         var grid = new Grid();
         var bar = new Border { Width = 3, HorizontalAlignment = HorizontalAlignment.Left };
         bar.SetResourceReference(Border.BackgroundProperty, "InkBrush");
-        var center = TimelineTitle(n, lang, FontWeights.SemiBold, 1.0);
-        var note = TimelineTitle(n, lang, FontWeights.Normal, 0.78);
-        grid.Children.Add(note); grid.Children.Add(center); grid.Children.Add(bar);
-        var row = (bar, (UIElement)center, (UIElement)note);
+        var selectedTitle = TimelineTitle(n, lang, FontWeights.SemiBold, 1.0);
+        var plainTitle = TimelineTitle(n, lang, FontWeights.Normal, 0.78);
+        grid.Children.Add(plainTitle); grid.Children.Add(selectedTitle); grid.Children.Add(bar);
+        var row = (bar, selectedTitle, plainTitle);
         SetRow(row, selected, 0);
         _rows[n.Version] = row;
 

@@ -14,7 +14,7 @@ internal static class WindowChromeHelper
         {
             var hwnd = new WindowInteropHelper(window).Handle;
             void ApplyNext(bool dark) => Apply(hwnd, dark);
-            NativeMethods.SetDwmInt(hwnd, 33, 2); // DWMWA_WINDOW_CORNER_PREFERENCE = DWMWCP_ROUND
+            NativeMethods.SetDwmInt(hwnd, NativeMethods.DWMWA_WINDOW_CORNER_PREFERENCE, NativeMethods.DWMWCP_ROUND);
             Apply(hwnd, ThemeManager.IsDark);
             ThemeManager.ThemeChanged += ApplyNext;
             window.Closed += (_, _) => ThemeManager.ThemeChanged -= ApplyNext;

@@ -45,11 +45,11 @@ internal sealed class CrossDeviceWiring
 
         _s.Clipboard.TextCopied += OnLocalCopy;
 
-        _s.FileTransfer.FileReceived += file => OnFileReceived(file, "relay");
+        _s.FileTransfer.FileReceived += file => OnFileReceived(file, TransferRoute.Relay);
         _s.LanReceiver.FileReceived += file => Run(async () =>
         {
             var fromName = await DeviceNameAsync(file.FromDeviceId).ConfigureAwait(false) ?? "";
-            OnFileReceived(file with { FromDeviceName = fromName }, "lan");
+            OnFileReceived(file with { FromDeviceName = fromName }, TransferRoute.Lan);
         });
 
         _s.Dictionary.Changed += () => { if (!_s.DictionarySource.IsApplyingRemote) _s.ProfileSync.NoteDictionaryChanged(); };

@@ -195,8 +195,8 @@ public sealed partial class TransferRow : ObservableObject
     /// <summary>「发送中 · 路线」展示文案。</summary>
     public string RouteText => Route switch
     {
-        "lan" => L.TransferRouteLan,
-        "relay" => L.TransferRouteRelay,
+        TransferRoute.Lan => L.TransferRouteLan,
+        TransferRoute.Relay => L.TransferRouteRelay,
         _ => L.TransferRouteFinding,
     };
 

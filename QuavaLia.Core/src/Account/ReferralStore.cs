@@ -10,7 +10,7 @@ namespace QuavaLia.Core.Account;
 /// 查码 / 绑定目前只有 DEBUG 调用入口。
 /// </summary>
 /// <remarks>
-/// 刷新时机由上层决定（登录 / 激活后 / 侧栏 / 参与页打开，见邀请方案「落地前置」）：
+/// 刷新时机由上层决定（登录 / 激活后 / 侧栏 / 参与页打开）：
 /// 这里只做内部节流。账户域自取 _accountKey，换号立即清掉上一个号的缓存，
 /// 首页红点即使 app 不重启也不会把后一个号看成已邀请过。
 /// 各工作台直接订阅 <see cref="Changed"/>，不经 ViewModel 二手转发。
@@ -237,9 +237,9 @@ public sealed class ReferralStore
         => friend.Status switch
         {
             "rewarded" when friend.Claimed == true
-                => L.InviteFriendRewardedSub_1(DateText(friend.QualifiedAt)),
+                => L.InviteFriendRewardedClaimedSub(DateText(friend.QualifiedAt)),
             "rewarded"
-                => L.InviteFriendRewardedSub_2(DateText(friend.QualifiedAt)),
+                => L.InviteFriendRewardedPendingSub(DateText(friend.QualifiedAt)),
             "void" => friend.VoidReason == "same_device"
                 ? L.InviteFriendSameDevice
                 : L.InviteFriendVoidOther,

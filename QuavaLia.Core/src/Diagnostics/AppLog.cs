@@ -18,11 +18,11 @@ public static class AppLog
 
     /// <summary>应用启动时装配 Serilog：按天滚动、单文件 1GB 上限、最多保留 7 个文件。</summary>
     public static void Initialize(
-        QuavaLia.Core.Storage.AppPaths paths,
+        AppPaths paths,
         LogEventLevel minimumLevel = LogEventLevel.Information)
     {
         Directory.CreateDirectory(paths.LogsDir);
-        Serilog.ILogger root = new LoggerConfiguration()
+        ILogger root = new LoggerConfiguration()
             .MinimumLevel.Is(minimumLevel)
             .WriteTo.File(
                 Path.Combine(paths.LogsDir, "teltatix-.log"),
@@ -35,7 +35,7 @@ public static class AppLog
                 retainedFileCountLimit: 7)
             .CreateLogger();
         var previous = _root;
-        Diagnostics.AppLog.Use(root);
+        Use(root);
         (previous as IDisposable)?.Dispose();                   // 重入时把上一个 Logger 释放掉
     }
 

@@ -1,9 +1,9 @@
 namespace QuavaLia.Core.Diagnostics;
 
 /// <summary>
-/// A remediation the hub can offer on a non-pass check row — the repair hub's only auto-fix (“收音工具箱”
-/// 改动 ①a). Lives in core (not WinUI) so the row-to-action mapping is unit-testable; the dispatcher that
-/// actually opens an OS pane is the WinUI shell.
+/// A remediation the hub can offer on a non-pass check row — the repair hub's only auto-fix (“收音工具箱”).
+/// Lives in core (not the WPF shell) so the row-to-action mapping is unit-testable; the dispatcher that
+/// actually opens an OS pane is the WPF shell.
 /// </summary>
 public enum RepairFix
 {

@@ -37,7 +37,7 @@ public sealed class SelfRepairEngine
 {
     public static readonly TimeSpan SlowServiceThreshold = TimeSpan.FromSeconds(3);
 
-    private readonly SelfRepairProbes _p;
+    private readonly SelfRepairProbes _probes;
     private readonly Func<TimeSpan, Task> _delay;
     private readonly object _lock = new();
     private List<RepairStep> _steps = [];
@@ -47,7 +47,7 @@ public sealed class SelfRepairEngine
 
     public SelfRepairEngine(SelfRepairProbes probes, Func<TimeSpan, Task>? delay = null)
     {
-        _p = probes;
+        _probes = probes;
         _delay = delay ?? (d => Task.Delay(d));
     }
 
@@ -96,7 +96,7 @@ public sealed class SelfRepairEngine
     /// <summary>一键结束重复实例，并把第 5 步标为通过、刷新报告。</summary>
     public void TerminateDuplicates()
     {
-        _p.TerminateOtherInstances();
+        _probes.TerminateOtherInstances();
         lock (_lock) { _duplicateCount = 0; }
         Set(5, RepairStepState.Passed, L.RepairInstancesTerminated);
         lock (_lock) { _report = BuildReport(); }
@@ -107,7 +107,7 @@ public sealed class SelfRepairEngine
     {
         Set(1, RepairStepState.Running, "");
         await _delay(TimeSpan.FromMilliseconds(150)).ConfigureAwait(false);
-        if (_p.IsMicrophoneAllowed())
+        if (_probes.IsMicrophoneAllowed())
             Set(1, RepairStepState.Passed, L.RepairPermMicGranted);
         else
         {
@@ -120,15 +120,15 @@ public sealed class SelfRepairEngine
     {
         Set(2, RepairStepState.Running, "");
         await _delay(TimeSpan.FromMilliseconds(150)).ConfigureAwait(false);
-        if (_p.IsHotkeyHealthy is null)
+        if (_probes.IsHotkeyHealthy is null)
         {
             Set(2, RepairStepState.Failed, L.RepairHotkeyNoManager);
             return;
         }
-        if (_p.IsHotkeyHealthy()) { Set(2, RepairStepState.Passed, L.RepairHotkeyHealthy); return; }
-        _p.ReinstallHotkey();
+        if (_probes.IsHotkeyHealthy()) { Set(2, RepairStepState.Passed, L.RepairHotkeyHealthy); return; }
+        _probes.ReinstallHotkey();
         await _delay(TimeSpan.FromMilliseconds(600)).ConfigureAwait(false);
-        if (_p.IsHotkeyHealthy())
+        if (_probes.IsHotkeyHealthy())
             Set(2, RepairStepState.Passed, L.RepairHotkeyReinstalled);
         else
             Set(2, RepairStepState.Failed, L.RepairHotkeyReinstallFailed);
@@ -137,32 +137,32 @@ public sealed class SelfRepairEngine
     private async Task ResetAudioAsync()
     {
         Set(3, RepairStepState.Running, "");
-        if (_p.ResetAudio is null)
+        if (_probes.ResetAudio is null)
         {
             Set(3, RepairStepState.Failed, L.RepairAudioNoRecorder);
             return;
         }
-        if (!_p.IsMicrophoneAllowed())
+        if (!_probes.IsMicrophoneAllowed())
         {
             Set(3, RepairStepState.Warning, L.RepairAudioNoPermission);
             return;
         }
-        _p.ResetAudio();
+        _probes.ResetAudio();
         await _delay(TimeSpan.FromMilliseconds(500)).ConfigureAwait(false);
-        var id = _p.SelectedMicId();
+        var id = _probes.SelectedMicId();
         var name = id.Length == 0
             ? L.RepairAudioDefaultDevice
-            : _p.ListMicDevices().FirstOrDefault(d => d.Id == id)?.Name ?? L.RepairAudioDeviceMissing;
+            : _probes.ListMicDevices().FirstOrDefault(d => d.Id == id)?.Name ?? L.RepairAudioDeviceMissing;
         Set(3, RepairStepState.Passed, L.RepairAudioReset(name));
     }
 
     private async Task CheckServiceAsync()
     {
         Set(4, RepairStepState.Running, "");
-        if (!_p.IsSignedIn()) { Set(4, RepairStepState.Warning, L.RepairServiceNotSignedIn); return; }
+        if (!_probes.IsSignedIn()) { Set(4, RepairStepState.Warning, L.RepairServiceNotSignedIn); return; }
         try
         {
-            if (await _p.MeasureServiceLatency().ConfigureAwait(false) is not { } latency)
+            if (await _probes.MeasureServiceLatency().ConfigureAwait(false) is not { } latency)
             {
                 Set(4, RepairStepState.Warning, L.RepairServiceNotSignedIn);
                 return;
@@ -187,7 +187,7 @@ public sealed class SelfRepairEngine
     private void CheckDuplicateInstances()
     {
         Set(5, RepairStepState.Running, "");
-        int count = _p.CountOtherInstances();
+        int count = _probes.CountOtherInstances();
         lock (_lock) { _duplicateCount = count; }
         if (count == 0)
         {
@@ -204,12 +204,12 @@ public sealed class SelfRepairEngine
     private void CheckForegroundElevation()
     {
         Set(6, RepairStepState.Running, "");
-        if (_p.SelfElevated)
+        if (_probes.SelfElevated)
         {
             Set(6, RepairStepState.Passed, L.RepairElevatedSelf);
             return;
         }
-        var ctx = _p.LastForeground();
+        var ctx = _probes.LastForeground();
         if (!ctx.IsElevated)
         {
             Set(6, RepairStepState.Passed, L.RepairElevatedNone);
@@ -235,14 +235,14 @@ public sealed class SelfRepairEngine
     /// <summary>复制到剪贴板的诊断报告。</summary>
     private string BuildReport()
     {
-        var v = _p.Version;
+        var v = _probes.Version;
         var sb = new StringBuilder();
         sb.Append("流声AI输入法 诊断报告\n");
         sb.Append("版本: ").Append(v.Marketing).Append(" (").Append(v.Build.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(")\n");
-        sb.Append("麦克风: ").Append(_p.IsMicrophoneAllowed() ? "已授权" : "未授权").Append('\n');
-        sb.Append("热键通道: ").Append(_p.IsHotkeyHealthy?.Invoke() == true ? "正常" : "异常").Append('\n');
-        sb.Append("登录状态: ").Append(_p.IsSignedIn() ? "已登录" : "未登录").Append('\n');
-        sb.Append("管理员运行: ").Append(_p.SelfElevated ? "是" : "否");
+        sb.Append("麦克风: ").Append(_probes.IsMicrophoneAllowed() ? "已授权" : "未授权").Append('\n');
+        sb.Append("热键通道: ").Append(_probes.IsHotkeyHealthy?.Invoke() == true ? "正常" : "异常").Append('\n');
+        sb.Append("登录状态: ").Append(_probes.IsSignedIn() ? "已登录" : "未登录").Append('\n');
+        sb.Append("管理员运行: ").Append(_probes.SelfElevated ? "是" : "否");
         foreach (var s in _steps)
         {
             var tag = s.State switch

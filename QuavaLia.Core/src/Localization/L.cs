@@ -443,8 +443,8 @@ public static class L
     public static string InviteFriendClaimed         => Strings.Get("inviteFriendClaimed");
     public static string InviteFriendQualified       => Strings.Get("inviteFriendQualified");
     public static string InviteFriendVoid            => Strings.Get("inviteFriendVoid");
-    public static string InviteFriendRewardedSub_1(string date)  => Strings.Format("inviteFriendRewardedSub", new object[] { date });
-    public static string InviteFriendRewardedSub_2(string date)  => Strings.Format("inviteFriendRewardedSub_2", new object[] { date });
+    public static string InviteFriendRewardedClaimedSub(string date)  => Strings.Format("inviteFriendRewardedClaimedSub", new object[] { date });
+    public static string InviteFriendRewardedPendingSub(string date)  => Strings.Format("inviteFriendRewardedPendingSub", new object[] { date });
     public static string InviteFriendSameDevice      => Strings.Get("inviteFriendSameDevice");
     public static string InviteFriendVoidOther       => Strings.Get("inviteFriendVoidOther");
     public static string InviteFriendPendingSub(string date, int left) =>
@@ -487,10 +487,10 @@ public static class L
         => Strings.Format("devicesRemoveConfirmBody", new object[] { name });
     public static string DevicesRemoveSelfConfirmBody(string name)
         => Strings.Format("devicesRemoveSelfConfirmBody", new object[] { name });
-    public static string DevicesPlatform_1           => Strings.Get("devicesPlatform");
-    public static string DevicesPlatform_2           => Strings.Get("devicesPlatform_2");
-    public static string DevicesPlatform_3           => Strings.Get("devicesPlatform_3");
-    public static string DevicesPlatform_4           => Strings.Get("devicesPlatform_4");
+    public static string DevicesPlatformHarmony           => Strings.Get("devicesPlatformHarmony");
+    public static string DevicesPlatformMacos           => Strings.Get("devicesPlatformMacos");
+    public static string DevicesPlatformAndroid           => Strings.Get("devicesPlatformAndroid");
+    public static string DevicesPlatformIos           => Strings.Get("devicesPlatformIos");
 
     // ----- 拓展 · 跨设备剪贴板 / 短语 -----
 
@@ -672,9 +672,9 @@ public static class L
     public static string DictCloudSyncNeedLogin           => Strings.Get("dictCloudSyncNeedLogin");
     public static string PersonalizationAutoAcceptTitle   => Strings.Get("personalizationAutoAcceptTitle");
     public static string PersonalizationAutoAcceptBlurb   => Strings.Get("personalizationAutoAcceptBlurb");
-    public static string PersonalizationAutoAcceptOption_1   => Strings.Get("personalizationAutoAcceptOption");
-    public static string PersonalizationAutoAcceptOption_2   => Strings.Get("personalizationAutoAcceptOption_2");
-    public static string PersonalizationAutoAcceptOption_3(int n) => Strings.Format("personalizationAutoAcceptOption_3", new object[] { n });
+    public static string PersonalizationAutoAcceptNever   => Strings.Get("personalizationAutoAcceptNever");
+    public static string PersonalizationAutoAcceptImmediately   => Strings.Get("personalizationAutoAcceptImmediately");
+    public static string PersonalizationAutoAcceptAfter(int n) => Strings.Format("personalizationAutoAcceptAfter", new object[] { n });
     public static string PersonalizationAppTonesTitle     => Strings.Get("personalizationAppTonesTitle");
     public static string PersonalizationAppTonesBlurb     => Strings.Get("personalizationAppTonesBlurb");
     public static string PersonalizationAppTonesReveal    => Strings.Get("personalizationAppTonesReveal");
@@ -1127,10 +1127,10 @@ public static class L
     /// <summary>Maps a platform id to its display label; unknown ids pass through.</summary>
     public static string DevicesPlatform(string platform) => platform switch
     {
-        "harmony" => DevicesPlatform_1,
-        "macos" => DevicesPlatform_2,
-        "android" => DevicesPlatform_3,
-        "ios" => DevicesPlatform_4,
+        "harmony" => DevicesPlatformHarmony,
+        "macos" => DevicesPlatformMacos,
+        "android" => DevicesPlatformAndroid,
+        "ios" => DevicesPlatformIos,
         "windows" => DevicesPlatformWindows,
         _ => platform,
     };
@@ -1138,8 +1138,8 @@ public static class L
     /// <summary>Label for the auto-accept option at index n.</summary>
     public static string PersonalizationAutoAcceptOption(int n) => n switch
     {
-        0 => PersonalizationAutoAcceptOption_1,
-        1 => PersonalizationAutoAcceptOption_2,
-        _ => PersonalizationAutoAcceptOption_3(n),
+        0 => PersonalizationAutoAcceptNever,
+        1 => PersonalizationAutoAcceptImmediately,
+        _ => PersonalizationAutoAcceptAfter(n),
     };
 }

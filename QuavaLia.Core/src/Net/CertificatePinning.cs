@@ -21,7 +21,7 @@ public static class CertificatePinning
 
     public static bool Validate(string host, X509Certificate? leaf, SslPolicyErrors errors)
     {
-        if (!string.Equals(host, "203.0.113.10", StringComparison.OrdinalIgnoreCase))
+        if (!string.Equals(host, OpsEndpoint.BackupHost, StringComparison.OrdinalIgnoreCase))
             return errors == SslPolicyErrors.None; // 标准 PKI 校验
         if (leaf != null &&
             leaf.GetRawCertData().AsSpan().SequenceEqual(BackupCertDer.Span))

@@ -2,8 +2,8 @@ namespace QuavaLia.Core.Net;
 
 /// <summary>
 /// Seam over a client WebSocket (macOS's URLSessionWebSocketTask). The production impl wraps ClientWebSocket over
-/// OpenStream (.NET 8 has no mTLS ctor and cannot force TLS1.2 on an externally-connected socket — SYNC PLATFORM+SEC
-/// T7); tests inject a fake. Receive is frame-durable: a receive whose token cancels after partial frame bytes were
+/// OpenStream (.NET 8 has no mTLS ctor and cannot force TLS1.2 on an externally-connected socket);
+/// tests inject a fake. Receive is frame-durable: a receive whose token cancels after partial frame bytes were
 /// read still returns the complete frame on the next call (ClientWebSocket keeps its own partial-frame buffer), so
 /// callers may re-arm receives without losing frames or desyncing the socket.
 /// </summary>

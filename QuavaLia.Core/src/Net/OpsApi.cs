@@ -138,7 +138,7 @@ public sealed class OpsApi
     {
         var body = await PostAsync(
             "v1/devices/register",
-            new RegisterDeviceBody(deviceId, "windows", name,
+            new RegisterDeviceBody(deviceId, OpsHttp.Platform, name,
                 directTransfer ? new DeviceCapabilitiesBody(true) : null),
             OpsJsonContext.Default.RegisterDeviceBody, true, ct).ConfigureAwait(false);
         return Devices(body);
@@ -200,8 +200,8 @@ public sealed class OpsApi
         _http.Auth.Adopt(resp, token);
         if (!resp.IsSuccessStatusCode)
         {
-            var eb = await resp.Content.ReadAsStringAsync(ct).ConfigureAwait(false);
-            throw Rejected(OpsException.FromResponse((int)resp.StatusCode, eb), token);
+            var body = await resp.Content.ReadAsStringAsync(ct).ConfigureAwait(false);
+            throw Rejected(OpsException.FromResponse((int)resp.StatusCode, body), token);
         }
         try
         {
@@ -339,7 +339,7 @@ public sealed class OpsApi
             "v1/feedback",
             new FeedbackBody(category, content,
                 string.IsNullOrWhiteSpace(contact) ? null : contact,
-                _http.Version.HeaderValue, "windows"),
+                _http.Version.HeaderValue, OpsHttp.Platform),
             OpsJsonContext.Default.FeedbackBody, true, ct).ConfigureAwait(false);
         return Deserialize(body, OpsJsonContext.Default.OpsIdResponse)?.Id;
     }

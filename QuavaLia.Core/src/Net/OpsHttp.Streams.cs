@@ -7,12 +7,6 @@ public sealed partial class OpsHttp
     /// <summary>The paths of the two streaming endpoints, relative to the base.</summary>
     internal EndpointPaths Endpoints { get; } = new();
 
-    /// <summary>Pinning lives in the shared handler, so every request this client sends is pinned.</summary>
-    internal OpsHttp Pinner => this;
-
-    /// <summary>The streaming client: no timeout of its own, the caller bounds each exchange.</summary>
-    internal HttpClient Client => Streaming;
-
     internal string ClientVersion => Version.HeaderValue;
 
     /// <summary>The path against the base this request should go to.</summary>
@@ -25,8 +19,6 @@ public sealed partial class OpsHttp
         Stamp(req, null);
         return req;
     }
-
-    internal static Task<bool> IsOkAsync(HttpResponseMessage resp) => Task.FromResult(resp.IsSuccessStatusCode);
 
     /// <summary>The failure a non-2xx response stands for, read from its error envelope.</summary>
     internal async Task<AsrFailure> ErrorAsync(HttpResponseMessage resp, CancellationToken ct)

@@ -29,9 +29,7 @@ public sealed partial class OpsHttp : IDisposable
         Auth = new AuthRenewal(this, time);
         _handler = handler ?? new HttpClientHandler
         {
-            ServerCertificateCustomValidationCallback =
-                new Func<HttpRequestMessage, X509Certificate2?, X509Chain?, System.Net.Security.SslPolicyErrors, bool>(
-                        CertificatePinning.HttpCallback),
+            ServerCertificateCustomValidationCallback = CertificatePinning.HttpCallback,
         };
 
         Device = device;

@@ -80,8 +80,8 @@ public sealed record OpsReferralOverview
     public List<OpsReferralUnseen> Unseen { get; set; } = [];
 
     [JsonIgnore]
-    public int FriendsPerReward => Math.Max(1, this.Rules?.FriendsPerReward ?? 3);
+    public int FriendsPerReward => Math.Max(1, Rules?.FriendsPerReward ?? 3);
 
     [JsonIgnore]
-    public int QualifyChars => Math.Max(1, this.Rules?.QualifyChars ?? 6000);
+    public int QualifyChars => Math.Max(1, Rules?.QualifyChars ?? 6000);
 }

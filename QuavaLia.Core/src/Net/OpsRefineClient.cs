@@ -37,9 +37,9 @@ public sealed class OpsRefineClient : IRefineService
         if (string.IsNullOrEmpty(token)) return new RefineResult("", AsrFailure.Unauthorized, null);
         var result = await RefineOnceAsync(request, onDelta, token, ct).ConfigureAwait(false);
         if (result.Failure != AsrFailure.Unauthorized) return result;
-        var after = await _http.Auth.HealAsync(token).WaitAsync(ct).ConfigureAwait(false);
-        if (string.IsNullOrEmpty(after) || after == token) return result;
-        return await RefineOnceAsync(request, onDelta, after, ct).ConfigureAwait(false);
+        var healed = await _http.Auth.HealAsync(token).WaitAsync(ct).ConfigureAwait(false);
+        if (string.IsNullOrEmpty(healed) || healed == token) return result;
+        return await RefineOnceAsync(request, onDelta, healed, ct).ConfigureAwait(false);
     }
 
     private async Task<RefineResult> RefineOnceAsync(RefineRequest request, Action<string> onDelta,
@@ -47,19 +47,19 @@ public sealed class OpsRefineClient : IRefineService
     {
         using var cts = new CancellationTokenSource(Timeout);
         using var linked = CancellationTokenSource.CreateLinkedTokenSource(cts.Token, ct);
-        HttpRequestMessage? http = null;
+        HttpRequestMessage? req = null;
         HttpResponseMessage? resp = null;
         try
         {
             var uri = _http.Resolve(_http.Endpoints.RefineStream);
-            http = _http.Pinner.PinnedRequest(uri, HttpMethod.Post);
-            http.Headers.Add("accept", "text/event-stream");
-            http.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            http.Content = new StringContent(BuildBody(request, _http.ClientVersion).ToJsonString(),
+            req = _http.PinnedRequest(uri, HttpMethod.Post);
+            req.Headers.Add("accept", "text/event-stream");
+            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            req.Content = new StringContent(BuildBody(request, _http.ClientVersion).ToJsonString(),
                 Encoding.UTF8, "application/json");
-            resp = await _http.Client.SendAsync(http, HttpCompletionOption.ResponseHeadersRead, linked.Token)
+            resp = await _http.Streaming.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, linked.Token)
                 .ConfigureAwait(false);
-            if (!await OpsHttp.IsOkAsync(resp).ConfigureAwait(false))
+            if (!resp.IsSuccessStatusCode)
                 return new RefineResult("", await _http.ErrorAsync(resp, linked.Token).ConfigureAwait(false), null,
                     _http.RetryAfterSecondsOf(resp)) { HttpStatus = (int)resp.StatusCode };            // Retry-After
             await using var stream = await resp.Content.ReadAsStreamAsync(linked.Token).ConfigureAwait(false);
@@ -79,7 +79,7 @@ public sealed class OpsRefineClient : IRefineService
         }
         finally
         {
-            http?.Dispose();
+            req?.Dispose();
             resp?.Dispose();
         }
     }

@@ -29,7 +29,7 @@ public sealed record PendingFailure
 
     [JsonIgnore] public bool HasPartialDelivery => !string.IsNullOrEmpty(CommittedText);
     /// <summary>Context rebuilt from the stored exe, name and title. No window handle is kept.</summary>
-    [JsonIgnore] public AppContextSnapshot ContextSnapshot => new((nint)0, AppBundleId, AppName, WindowTitle, false);
+    [JsonIgnore] public AppContextSnapshot ContextSnapshot => new(IntPtr.Zero, AppBundleId, AppName, WindowTitle, false);
 }
 
 public sealed class FailureRecovery

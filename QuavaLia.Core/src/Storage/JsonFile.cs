@@ -12,7 +12,7 @@ namespace QuavaLia.Core.Storage;
 /// </remarks>
 public sealed class JsonFile<T>
 {
-    private static ILogger Logger => Serilog.Log.ForContext("SourceContext", "app");
+    private static ILogger Logger => Log.ForContext("SourceContext", "app");
 
     public JsonFile(string path, JsonSerializerOptions? options = null)
     {

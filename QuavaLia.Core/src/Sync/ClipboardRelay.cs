@@ -9,7 +9,7 @@ namespace QuavaLia.Core.Sync;
 /// the local clipboard.
 ///
 /// No paste simulation: you paste with your own Ctrl+V. The HTTP calls live in
-/// <see cref="OpsApi"/> (UploadClipboardAsync / TakeClipboardAsync); this class
+/// <see cref="OpsApi"/> (PutClipboardAsync / TakeClipboardAsync); this class
 /// owns the on/off switch, the last-synced memory and the content cap.
 /// </summary>
 public sealed class ClipboardRelay

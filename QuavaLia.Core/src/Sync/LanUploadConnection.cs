@@ -100,7 +100,7 @@ namespace QuavaLia.Core.Sync
         private async Task RespondAsync(int status, string? error)
         {
             if (status != 200) AppLog.App.Information("lan receive: request failed with {Status}", status);
-            var bytes = LanProtocol.BuildResponse(status, error == null ? "{\"ok\":true}" : LanProtocol.ErrorJson(error));
+            var bytes = LanProtocol.BuildResponse(status, error == null ? LanProtocol.OkJson : LanProtocol.ErrorJson(error));
             try
             {
                 await _stream.WriteAsync(bytes, _idle.Token).ConfigureAwait(false);

@@ -1,8 +1,8 @@
 namespace QuavaLia.Core.Sync;
 
 /// <summary>
-/// Local sources the auth preference sync reads/writes. Adapters live in the WinUI
-/// shell (its stores are WinUI-agnostic), bridged explicitly into core sync models here.
+/// Local sources the auth preference sync reads/writes. Adapters live in the WPF
+/// shell (its stores are WPF-agnostic), bridged explicitly into core sync models here.
 /// </summary>
 public interface IDictionaryTermsSource
 {

@@ -58,7 +58,7 @@ public sealed class FileSendBatch
         // A failed LAN send falls through to the cloud.
         if (!_lookedUp)
         {
-            onRoute("finding");
+            onRoute(TransferRoute.Finding);
             _peer = await _discovery.FindAsync(toDeviceId, LanProtocol.FindTimeout, ct).ConfigureAwait(false);
             _lookedUp = true;
             AppLog.App.Information("lan send: peer {Result}", _peer == null ? "not found" : "found");
@@ -70,15 +70,15 @@ public sealed class FileSendBatch
         if (peer != null)
         {
             attempted = true;
-            route = "lan";
-            onRoute("lan");
+            route = TransferRoute.Lan;
+            onRoute(TransferRoute.Lan);
             try
             {
                 var ticket = await _api.RequestLanTicketAsync(_selfId, toDeviceId, ct).ConfigureAwait(false);
                 await LanSender.SendAsync(peer, _selfId, ticket, filePath, info.Name, size, progress, ct)
                     .ConfigureAwait(false);
                 AppLog.App.Information("lan send: sent {Bytes} bytes", size);
-                return new FileSendOutcome(TransferSendStatus.Sent, "lan", true, null);
+                return new FileSendOutcome(TransferSendStatus.Sent, TransferRoute.Lan, true, null);
             }
             catch (LanSendException ex)
             {
@@ -98,7 +98,7 @@ public sealed class FileSendBatch
         }
 
         // Too large for the cloud route: a desktop peer could still take it over LAN, a phone cannot.
-        if (size > 50L * 1024 * 1024)
+        if (size > OpsApi.TransferMaxBytes)
         {
             return new FileSendOutcome(
                 toPlatform is "macos" or "windows"
@@ -108,8 +108,8 @@ public sealed class FileSendBatch
         }
 
         // Cloud.
-        onRoute("relay");
+        onRoute(TransferRoute.Relay);
         var result = await _relay.SendAsync(filePath, toDeviceId, toPlatform, progress, ct).ConfigureAwait(false);
-        return new FileSendOutcome(result.Status, "relay", true, result.Error);
+        return new FileSendOutcome(result.Status, TransferRoute.Relay, true, result.Error);
     }
 }

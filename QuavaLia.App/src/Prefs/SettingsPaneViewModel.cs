@@ -61,8 +61,8 @@ public sealed partial class SettingsPaneViewModel : ObservableObject, IDisposabl
     public bool CanAddPrimaryAlt => CanAdd(HotkeySlot.Primary, HotkeySlot.PrimaryAlt);
     public bool CanAddTranslateAlt => CanAdd(HotkeySlot.Translate, HotkeySlot.TranslateAlt);
 
-    public bool PrimaryConflict => ConflictSlot is {} s && HotkeySlots.Role(s) == HotkeyRole.Primary;
-    public bool TranslateConflict => ConflictSlot is {} s && HotkeySlots.Role(s) == HotkeyRole.Translate;
+    public bool PrimaryConflict => ConflictSlot is {} s && s.Role() == HotkeyRole.Primary;
+    public bool TranslateConflict => ConflictSlot is {} s && s.Role() == HotkeyRole.Translate;
 
     public bool HoldToTalk
     {

@@ -28,7 +28,7 @@ public sealed class RelayAsrClient : IAsrService
     internal TimeSpan FinishTimeout { get; set; } = TimeSpan.FromSeconds(2);
     internal TimeSpan ReplayInterval { get; set; } = TimeSpan.FromMilliseconds(20);
     internal const int ReplayChunkBytes = 3200;
-    internal const int WavHeaderBytes = 44;
+    internal const int WavHeaderBytes = WavWriter.HeaderSize;
 
     public RelayAsrClient(OpsHttp http, Func<string> token)
     {
@@ -78,10 +78,10 @@ public sealed class RelayAsrClient : IAsrService
                 {
                     // FinishAsync just closes the socket once terminated; surface the reader's
                     // definitive failure, falling back to a network failure.
-                    var die = await session.FinishAsync(ct).ConfigureAwait(false);
-                    return die.Failure != AsrFailure.Unknown
-                        ? die
-                        : new AsrResult("", AsrFailure.Network, "audio replay interrupted", die.ConnectMs);
+                    var ended = await session.FinishAsync(ct).ConfigureAwait(false);
+                    return ended.Failure != AsrFailure.Unknown
+                        ? ended
+                        : new AsrResult("", AsrFailure.Network, "audio replay interrupted", ended.ConnectMs);
                 }
                 int size = Math.Min(ReplayChunkBytes, wav.Length - offset);
                 session.SendAudio(wav.AsMemory(offset, size));

@@ -22,7 +22,7 @@ public sealed class CleaningProgress
     /// <summary>当前估算的清理时长（秒）。</summary>
     public double EstimateSeconds { get { lock (_lock) return _estimate; } }
 
-    /// <summary>清理开始（<see cref="DictationEngine"/> 进入 Cleaning 时调一次）。</summary>
+    /// <summary>清理开始（<c>ProgressTrackingHud</c> 进入 Cleaning 时调一次）。</summary>
     public void Begin()
     {
         lock (_lock) { _startAt = _time.GetUtcNow(); _sealedAt = null; }
@@ -50,10 +50,10 @@ public sealed class CleaningProgress
         lock (_lock)
         {
             if (_startAt is not { } start) return 0;
-            if (_sealedAt is { } sealed_)
+            if (_sealedAt is { } sealedAt)
             {
-                var baseline = Base((sealed_ - start).TotalSeconds);
-                var decay = Math.Min(1, (now - sealed_).TotalSeconds / 0.2);
+                var baseline = Base((sealedAt - start).TotalSeconds);
+                var decay = Math.Min(1, (now - sealedAt).TotalSeconds / 0.2);
                 return baseline + (1 - baseline) * decay;
             }
             return Base((now - start).TotalSeconds);

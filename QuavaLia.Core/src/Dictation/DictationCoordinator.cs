@@ -1,4 +1,5 @@
 using QuavaLia.Core.Abstractions;
+using QuavaLia.Core.Audio;
 using QuavaLia.Core.Hotkey;
 using QuavaLia.Core.Injection;
 using QuavaLia.Core.Localization;
@@ -21,7 +22,7 @@ public sealed class DictationCoordinator
     private static ILogger PipelineLog => Log.ForContext("SourceContext", "app");
     private readonly object _gate = new();
     private readonly DictationDependencies _d;
-    private const int WavHeaderBytes = 44;
+    private const int WavHeaderBytes = WavWriter.HeaderSize;
 
     private long _nextSessionId;
     private long _recordingSessionId;
@@ -229,7 +230,6 @@ public sealed class DictationCoordinator
         if (prefs.SaveAudioEnabled && !run.DemoActive)
             _ = ObserveAsync(() => _d.AudioArchive.SaveAsync(pcm), "audio archive");
 
-        var timings = run;
         string raw;
         if (stream is not null)
         {
@@ -250,7 +250,7 @@ public sealed class DictationCoordinator
                 ShowHud(new HudState.Error(L.DevicePreempted));
                 return;
             }
-            timings.ConnectMs = result.ConnectMs;
+            run.ConnectMs = result.ConnectMs;
             if (result.Failure is AsrFailure.Unauthorized or AsrFailure.FreePeriodEnded or AsrFailure.RateLimited)
             {
                 HandleAsrFailure(result.Failure, result.ErrorMessage, pcm, ctx, translate);
@@ -258,8 +258,8 @@ public sealed class DictationCoordinator
             }
             if (!string.IsNullOrEmpty(result.Text))
             {
-                timings.AsrMs = ElapsedMs(t0);
-                AsrLog.Information("ASR(stream) done in {Ms}ms → {Chars} chars", timings.AsrMs, Graphemes.Count(result.Text));
+                run.AsrMs = ElapsedMs(t0);
+                AsrLog.Information("ASR(stream) done in {Ms}ms → {Chars} chars", run.AsrMs, Graphemes.Count(result.Text));
                 raw = result.Text;
             }
             else
@@ -282,14 +282,14 @@ public sealed class DictationCoordinator
         var expansion = _d.Snippets.Expand(raw);
         if (expansion is not null)
         {
-            await DeliverSnippetAsync(raw, expansion, ctx, duration, timings).ConfigureAwait(false);
+            await DeliverSnippetAsync(raw, expansion, ctx, duration, run).ConfigureAwait(false);
             return;
         }
 
         // 两段式粘贴——原文先粘(口述无延迟),润色撤回重粘
         if (!ShouldUseTwoPhase(translate, ctx.ExeName, run.DemoActive))
         {
-            await RunCleanAndInjectAsync(raw, pcm, ctx, dict, translate, duration.TotalSeconds, timings, prefetch, twoPhase: false, watch: null).ConfigureAwait(false);
+            await RunCleanAndInjectAsync(raw, pcm, ctx, dict, translate, duration.TotalSeconds, run, prefetch, twoPhase: false, watch: null).ConfigureAwait(false);
             return;
         }
         var phase1 = await InjectForRunAsync(run, raw, ctx.Hwnd).ConfigureAwait(false);
@@ -298,7 +298,7 @@ public sealed class DictationCoordinator
         try
         {
             await RunCleanAndInjectAsync(raw, pcm, ctx, dict, translate, duration.TotalSeconds,
-                timings, prefetch, twoPhase: true, watch).ConfigureAwait(false);
+                run, prefetch, twoPhase: true, watch).ConfigureAwait(false);
         }
         finally
         {
@@ -325,23 +325,23 @@ public sealed class DictationCoordinator
         public void Dispose() => _source.KeyEvent -= OnKey;
     }
 
-    private async Task DeliverSnippetAsync(string raw, string expansion, AppContextSnapshot ctx, TimeSpan duration, PipelineRun timings)
+    private async Task DeliverSnippetAsync(string raw, string expansion, AppContextSnapshot ctx, TimeSpan duration, PipelineRun run)
     {
         // Snippet short-trigger passes through verbatim — the cleaner is skipped
         // entirely so the stored expansion kicks in before any LLM rewriting.
-        if (timings.DemoActive)
+        if (run.DemoActive)
         {
             WithPresentation(() => Demo.SetResult(raw, expansion));
-            ShowSuccess(timings);
+            ShowSuccess(run);
             ClearRecovery();
             return;
         }
-        var delivered = await InjectForRunAsync(timings, expansion, ctx.Hwnd).ConfigureAwait(false);
+        var delivered = await InjectForRunAsync(run, expansion, ctx.Hwnd).ConfigureAwait(false);
         SetLastCleaned(expansion);
         if (delivered)
         {
-            timings.Delivered = true;
-            ShowSuccess(timings);
+            run.Delivered = true;
+            ShowSuccess(run);
             _d.History.Append(raw, expansion, ctx, translate: false, durationSeconds: duration.TotalSeconds);
         }
         else
@@ -385,7 +385,7 @@ public sealed class DictationCoordinator
         run.Raw = batch;
         ShowHud(new HudState.Cleaning());
         await RunCleanAndInjectAsync(batch, pcm, ctx, dict, translate, durationSeconds: 0,
-            timings: run, prefetch: null, twoPhase: false, watch: null).ConfigureAwait(false);
+            run: run, prefetch: null, twoPhase: false, watch: null).ConfigureAwait(false);
     }
 
     // MARK: - Recovery
@@ -543,7 +543,7 @@ public sealed class DictationCoordinator
         UserDictionary dict,
         bool translate,
         double durationSeconds,
-        PipelineRun timings,
+        PipelineRun run,
         FieldPrefetch? prefetch,
         bool twoPhase,
         UserKeyWatch? watch)
@@ -553,16 +553,16 @@ public sealed class DictationCoordinator
         var field = prefs.BgContext ? await ReadFieldAsync(ctx, prefetch).ConfigureAwait(false) : FieldContext.Empty;
 
         // Live session: partial refine output is typed into the field as it streams in.
-        LiveInjectSession? live = twoPhase || prefs.BgContext || timings.DemoActive || timings.CopyOnly
+        LiveInjectSession? live = twoPhase || prefs.BgContext || run.DemoActive || run.CopyOnly
             ? null
             : new LiveInjectSession(_d.Injector, _d.Foreground,
                 ctx.Hwnd != 0 ? ctx.Hwnd : _d.Foreground.CurrentHwnd(),
                 prefs.StripModalParticles,
-                beforeInject: token => timings.PrecedingDelivery.WaitAsync(token));
+                beforeInject: token => run.PrecedingDelivery.WaitAsync(token));
 
         try
         {
-            timings.Live = live;
+            run.Live = live;
             var request = new RefineRequest(
                 RawText: raw,
                 Task: translate ? RefineTask.Translate : RefineTask.Dictate,
@@ -589,21 +589,21 @@ public sealed class DictationCoordinator
                 else
                 {
                     var msg = Friendly(failure, result.ErrorMessage, L.ErrRefineUnavailable, result.HttpStatus, result.NetFault);
-                    if (timings.DemoActive)
+                    if (run.DemoActive)
                     {
                         WithPresentation(() => Demo.SetError(msg));
                         ShowHud(new HudState.Error(msg));
                     }
                     else
                     {
-                        RecordRecovery(() => _d.FailureRecovery.RecordCleanerFailure(pcm, raw, msg, ctx, translate, SubmittedText(timings), timings.SessionId));
+                        RecordRecovery(() => _d.FailureRecovery.RecordCleanerFailure(pcm, raw, msg, ctx, translate, SubmittedText(run), run.SessionId));
                         ShowHud(new HudState.Error(msg));
                     }
                 }
                 return;
             }
-            timings.LlmMs = ElapsedMs(t0);
-            CleanLog.Information("cleanup won by official refine in {Ms}ms", timings.LlmMs);
+            run.LlmMs = ElapsedMs(t0);
+            CleanLog.Information("cleanup won by official refine in {Ms}ms", run.LlmMs);
 
             var cleaned = LeadTagStripper.Strip(result.Text);
             // Host-side echo guard: drop output that repeats text already in the field.
@@ -626,7 +626,7 @@ public sealed class DictationCoordinator
             }
             if (prefs.StripModalParticles) cleaned = ModalParticles.StripTrailing(cleaned);
 
-            timings.Cleaned = cleaned;
+            run.Cleaned = cleaned;
             SealHud();
 
             // Let the live session finish its queued typing first.
@@ -636,17 +636,17 @@ public sealed class DictationCoordinator
             if (live is null || live.Committed.Length == 0)
                 await Task.Delay(SealDelay).ConfigureAwait(false);
 
-            if (timings.DemoActive)
+            if (run.DemoActive)
             {
                 WithPresentation(() => Demo.SetResult(raw, cleaned));
-                ShowSuccess(timings);
+                ShowSuccess(run);
                 ClearRecovery();
                 return;
             }
-            if (timings.CopyOnly)
+            if (run.CopyOnly)
             {
                 SetLastCleaned(cleaned);
-                RecordDeliveryFailure(timings, ctx, translate);
+                RecordDeliveryFailure(run, ctx, translate);
                 HideHud();
                 ShowCopyLast(cleaned);
                 return;
@@ -658,7 +658,7 @@ public sealed class DictationCoordinator
                 if (watch is null)
                 {
                     // Phase 1 did not land: inject the cleaned text normally.
-                    delivered = await InjectForRunAsync(timings, cleaned, ctx.Hwnd).ConfigureAwait(false);
+                    delivered = await InjectForRunAsync(run, cleaned, ctx.Hwnd).ConfigureAwait(false);
                 }
                 else if (cleaned == raw)
                 {
@@ -666,12 +666,12 @@ public sealed class DictationCoordinator
                 }
                 else
                 {
-                    await timings.PrecedingDelivery.ConfigureAwait(false);
+                    await run.PrecedingDelivery.ConfigureAwait(false);
                     var swap = await _d.Injector.ReplaceWithCleanedAsync(
                         raw, cleaned, ctx.Hwnd, userInterrupted: () => watch.Touched).ConfigureAwait(false);
                     if (swap == ReplaceOutcome.Abandoned)
                     {
-                        KeepRawAfterAbandonedSwap(raw, cleaned, timings);
+                        KeepRawAfterAbandonedSwap(raw, cleaned, run);
                         return;
                     }
                     delivered = swap == ReplaceOutcome.Replaced;
@@ -683,19 +683,19 @@ public sealed class DictationCoordinator
             }
             else
             {
-                delivered = await InjectForRunAsync(timings, cleaned, ctx.Hwnd).ConfigureAwait(false);
+                delivered = await InjectForRunAsync(run, cleaned, ctx.Hwnd).ConfigureAwait(false);
             }
 
             SetLastCleaned(cleaned);
             if (!delivered)
             {
-                RecordDeliveryFailure(timings, ctx, translate);
+                RecordDeliveryFailure(run, ctx, translate);
                 HideHud();
                 ShowCopyLast(cleaned);
                 return;
             }
 
-            CompleteDelivery(timings, raw, cleaned, ctx, translate, durationSeconds);
+            CompleteDelivery(run, raw, cleaned, ctx, translate, durationSeconds);
         }
         finally
         {
@@ -898,9 +898,9 @@ public sealed class DictationCoordinator
         WithPresentation(() => _d.Popups.ShowQuotaWall(_d.Quota.CurrentWallKind()));
     }
 
-    private void ShowSuccess(PipelineRun timings)
+    private void ShowSuccess(PipelineRun run)
     {
-        if (_d.Preferences.ShowStageTimings) ShowHud(new HudState.Success(timings.ToRecord()));
+        if (_d.Preferences.ShowStageTimings) ShowHud(new HudState.Success(run.ToRecord()));
         else HideHud();
     }
 

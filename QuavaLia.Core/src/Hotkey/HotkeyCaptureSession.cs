@@ -29,7 +29,7 @@ public sealed class HotkeyCaptureSession
 
         // A synthetic LCtrl (VK 0xA2) event carries the 0x21D scan code
         // (invariant 8), which the user's real LCtrl never has.
-        if (e.Vk == 0xA2 && e.ScanCode == 0x21D) return null;
+        if (e.Vk == Vk.LControl && e.ScanCode == Vk.AltGrFakeCtrlScan) return null;
 
         var modifier = Vk.ToModifier(e.Vk);
         if (modifier == ModifierKeys.None)

@@ -40,7 +40,7 @@ public sealed class HotkeyStateMachine
     }
 
     /// <summary>評価中のホットキーの役割。いずれも押していないときは null。</summary>
-    public HotkeyRole? ActiveRole => _activeSlot is { } s ? HotkeySlots.Role(s) : null;
+    public HotkeyRole? ActiveRole => _activeSlot is { } s ? s.Role() : null;
     public ModifierKeys HeldModifiers => _held;
 
     public HotkeyConfig? ConfigFor(HotkeyRole role)
@@ -106,7 +106,7 @@ public sealed class HotkeyStateMachine
         if (_activeSlot is not { } slot) return Array.Empty<HotkeySignal>();
         _activeSlot = null;
         
-        return new[] { new HotkeySignal(HotkeySignalKind.PressEnded, HotkeySlots.Role(slot)) };
+        return new[] { new HotkeySignal(HotkeySignalKind.PressEnded, slot.Role()) };
     }
 
     /// <summary>キーの押下状態だけを初期化する (評価中のホットキーはそのまま)。</summary>
@@ -280,7 +280,7 @@ public sealed class HotkeyStateMachine
 
     private void Toggle(HotkeySlot slot, List<HotkeySignal> output)
     {
-        var role = HotkeySlots.Role(slot);
+        var role = slot.Role();
         if (_isToggleRecording)
         {
             if (ActiveRole != role) return;
@@ -301,19 +301,19 @@ public sealed class HotkeyStateMachine
     {
         if (_activeSlot is not null) return;
         _activeSlot = slot;
-        output.Add(new HotkeySignal(HotkeySignalKind.PressStarted, HotkeySlots.Role(slot)));
+        output.Add(new HotkeySignal(HotkeySignalKind.PressStarted, slot.Role()));
     }
 
     private void EndHold(HotkeySlot slot, List<HotkeySignal> output)
     {
         if (_activeSlot != slot) return;
         _activeSlot = null;
-        output.Add(new HotkeySignal(HotkeySignalKind.PressEnded, HotkeySlots.Role(slot)));
+        output.Add(new HotkeySignal(HotkeySignalKind.PressEnded, slot.Role()));
     }
 
     private static void AddSuppressIfNeeded(HotkeyConfig cfg, List<HotkeySignal> output)
     {
-        if (output.Count == 0 || !cfg.Modifiers.HasAnyFlag(ModifierKeys.LAlt | ModifierKeys.RAlt | ModifierKeys.LWin | ModifierKeys.RWin))
+        if (output.Count == 0 || !cfg.Modifiers.HasAnyFlag(ModifierKeys.Alt | ModifierKeys.Win))
             return;
         HotkeySignal last = output[^1];
         if (last.Kind == HotkeySignalKind.PressStarted

@@ -89,8 +89,7 @@ public sealed class TextInjector
             return pasted;
         }
 
-        var chain = plan.Chain;
-        foreach (var kind in chain)
+        foreach (var kind in plan.Chain)
         {
             if (!IsCurrentTarget(hwnd)) return false; // target changed between strategies
             var ok = await Run(kind, payload, ct, hwnd).ConfigureAwait(false);

@@ -960,13 +960,13 @@ public static class L
     public static string RecoveryCleanupStorage           => Strings.Get("recoveryCleanupStorage");
     public static string RecoveryCleanupConfirm           => Strings.Get("recoveryCleanupConfirm");
     public static string RecoveryCleanupChanged           => Strings.Get("recoveryCleanupChanged");
-    public static string RecoveryStoragePreview(int bytes, int @protected, string ByteCountFormatterStringFromByteCountInt64BytesCountStyleFile, string ByteCountFormatterStringFromByteCountInt64ProtectedCountStyleFile) =>
+    public static string RecoveryStoragePreview(int bytes, int @protected, string bytesText, string protectedText) =>
         Strings.Format("recoveryStoragePreview",
-            new object[] { bytes, @protected, ByteCountFormatterStringFromByteCountInt64BytesCountStyleFile, ByteCountFormatterStringFromByteCountInt64ProtectedCountStyleFile },
+            new object[] { bytes, @protected, bytesText, protectedText },
             new (string, object)[]
             {
-                ("ByteCountFormatterStringFromByteCountInt64BytesCountStyleFile", ByteCountFormatterStringFromByteCountInt64BytesCountStyleFile),
-                ("ByteCountFormatterStringFromByteCountInt64ProtectedCountStyleFile", ByteCountFormatterStringFromByteCountInt64ProtectedCountStyleFile),
+                ("ByteCountFormatterStringFromByteCountInt64BytesCountStyleFile", bytesText),
+                ("ByteCountFormatterStringFromByteCountInt64ProtectedCountStyleFile", protectedText),
             });
 
     // ----- Diagnostics panel -----
@@ -985,9 +985,9 @@ public static class L
     public static string DiagnosticsOutcome_2                => Strings.Get("diagnosticsOutcome_2");
     public static string DiagnosticsOutcome_3                => Strings.Get("diagnosticsOutcome_3");
     public static string DiagnosticsOutcome_4                => Strings.Get("diagnosticsOutcome_4");
-    public static string DiagnosticsSummary(int n, double p50, object p95, string StringFormat0fP50, string tail) =>
-        Strings.Format("diagnosticsSummary", new object[] { n, p50, p95, StringFormat0fP50, tail },
-            new (string, object)[] { ("StringFormat0fP50", StringFormat0fP50), ("tail", tail) });
+    public static string DiagnosticsSummary(int n, double p50, object p95, string p50Text, string tail) =>
+        Strings.Format("diagnosticsSummary", new object[] { n, p50, p95, p50Text, tail },
+            new (string, object)[] { ("StringFormat0fP50", p50Text), ("tail", tail) });
 
     // ----- Membership parameter card -----
 

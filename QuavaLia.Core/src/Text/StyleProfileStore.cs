@@ -47,9 +47,9 @@ public sealed class StyleProfileStore
     }
 
     /// <returns>how many lines actually landed in the corpus</returns>
-    public int ImportText(string big)
+    public int ImportText(string text)
     {
-        var lines = big.Split('\n', StringSplitOptions.RemoveEmptyEntries)
+        var lines = text.Split('\n', StringSplitOptions.RemoveEmptyEntries)
             .Select(l => l.Trim()).Where(l => Graphemes.Count(l) >= MinLength).ToList();
         if (lines.Count == 0) return 0;
         lock (_lock)

@@ -80,7 +80,7 @@ public sealed class AppMapTable
         }
         return new AppMapTable(entries, fallback
             ?? new AppMapEntry("_default", Array.Empty<string>(), "other", null, false, false, false,
-                new[] { default(Abstractions.InjectionStrategyKind) },
+                new[] { Abstractions.InjectionStrategyKind.Clipboard },
                 Array.Empty<WebTitleRule>()));
     }
 

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using QuavaLia.App.Windows;
 using QuavaLia.Core.Diagnostics;
+using QuavaLia.Platform.Injection;
 using QuavaLia.Platform.SystemIntegration;
 
 namespace QuavaLia.App.Composition;
@@ -47,7 +48,7 @@ internal static partial class Bootstrapper
                     }
                 },
                 LastForeground = () => _lastForeground,
-                SelfElevated = ForegroundContextElevation(),
+                SelfElevated = ForegroundContext.IsSelfElevated,
                 Version = AppVersion.Current,
             }),
             s.Shell,

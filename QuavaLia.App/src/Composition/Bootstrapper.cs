@@ -130,7 +130,7 @@ internal static partial class Bootstrapper
             AppLog.App.Fatal(e.ExceptionObject as Exception, "unhandled exception");
 
         // 内部预览入口:不获取单例锁,不初始化账号/音频/键盘,只复用真实 Theme。
-        if (args.Contains("--preview-update-ui"))
+        if (args.Contains(UpdateUiPreview.Arg))
         {
             ThemeManager.Apply(AppearanceMode.System);
             UpdateUiPreview.Show();
@@ -476,8 +476,6 @@ internal static partial class Bootstrapper
                 break;
         }
     }
-
-    static bool ForegroundContextElevation() => ForegroundContext.IsSelfElevated;
 
     static Process[] OtherInstances()
     {

@@ -90,7 +90,7 @@ public partial class DictionaryPage : UserControl
 
                 if (_vm?.IsSearchOpen == true)
 
-                    Dispatcher.BeginInvoke(new Func<bool>(() => SearchField.Focus()),
+                    Dispatcher.BeginInvoke(() => SearchField.Focus(),
 
                         System.Windows.Threading.DispatcherPriority.Input);
 

@@ -78,7 +78,7 @@ public partial class HomePage : UserControl
 /// an item that already derives this value once a frame needs no second
 /// subscription.
 /// </summary>
-public sealed class HeatRevealConverter : System.Windows.Data.IMultiValueConverter
+public sealed class HeatRevealConverter : IMultiValueConverter
 {
     public object Convert(object[] values, Type targetType, object? parameter, System.Globalization.CultureInfo culture)
     {

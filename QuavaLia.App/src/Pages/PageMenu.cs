@@ -30,7 +30,7 @@ public static class PageMenu
             if (menu is null) return;
 
             menu.PlacementTarget = button;
-            menu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+            menu.Placement = PlacementMode.Bottom;
             menu.HorizontalOffset = -12;
             menu.VerticalOffset = -8;
             menu.IsOpen = true;

@@ -202,7 +202,7 @@ public sealed partial class DictionaryPageViewModel : PageViewModel
     /// mirrors the rows exactly.
     public static List<DictionaryTerm> Apply(IReadOnlyList<DictionaryTerm> terms, DictionaryFilter filter, string search)
     {
-        IEnumerable<DictionaryTerm> stage1 = filter switch
+        IEnumerable<DictionaryTerm> filtered = filter switch
         {
             DictionaryFilter.AutoAdded => terms.Where(t => t.Auto == true),
             DictionaryFilter.Manual => terms.Where(t => t.Auto != true),
@@ -210,9 +210,9 @@ public sealed partial class DictionaryPageViewModel : PageViewModel
         };
         var needle = search.Trim();
         if (needle.Length > 0)
-            stage1 = stage1.Where(t =>
+            filtered = filtered.Where(t =>
                 t.Term.Contains(needle, StringComparison.CurrentCultureIgnoreCase) ||
                 (t.Hint?.Contains(needle, StringComparison.CurrentCultureIgnoreCase) ?? false));
-        return stage1.ToList();
+        return filtered.ToList();
     }
 }

@@ -6,7 +6,6 @@ namespace QuavaLia.App.Pages.ViewModels;
 /// plus its entries.
 public abstract class HistoryListItem
 {
-    protected HistoryListItem() { }
 }
 
 public sealed class HistoryHeaderItem : HistoryListItem

@@ -203,7 +203,7 @@ public sealed partial class HistoryPageViewModel : PageViewModel
         // inputs that shape a container's display.
         Sync(Items, Reuse(built, Items, item => item switch
         {
-            HistoryHeaderItem header => (object)header.Label,
+            HistoryHeaderItem header => header.Label,
             HistoryRowItem row => (row.Entry, row.TimeText, row.InlineDay),
             _ => item,
         }));
@@ -263,10 +263,9 @@ public sealed partial class HistoryPageViewModel : PageViewModel
     /// </summary>
     public static string MediumDatePattern(CultureInfo culture)
     {
-        string pattern = Regex.Replace(culture.DateTimeFormat.LongDatePattern, "dddd[,\\s]*", "")
+        return Regex.Replace(culture.DateTimeFormat.LongDatePattern, "dddd[,\\s]*", "")
             .Replace("MMMM", "MMM")
             .Trim();
-        return pattern;
     }
 
     /// <summary>12-hour time with the culture's AM/PM designator (3:05 PM).</summary>

@@ -184,10 +184,10 @@ public sealed partial class HomePageViewModel : PageViewModel
         {
             return;
         }
-        var s = HomeReveal.Stats(RevealTime);
-        TotalCharacters = N(HomeReveal.Scale(stats.TotalCharacters, s));
+        var statsProgress = HomeReveal.Stats(RevealTime);
+        TotalCharacters = N(HomeReveal.Scale(stats.TotalCharacters, statsProgress));
         // 节省时长 ≥ 1h 拆成 `3h 25m`（主数字 + 小分钟）
-        var savedMin = HomeReveal.Scale(stats.SavedMinutes, s);
+        var savedMin = HomeReveal.Scale(stats.SavedMinutes, statsProgress);
         ShowSavedHours = savedMin >= 60;
         SavedHours = N(savedMin / 60);
         SavedMinutes = N(ShowSavedHours ? savedMin % 60 : savedMin);
@@ -197,14 +197,14 @@ public sealed partial class HomePageViewModel : PageViewModel
         }
         SavedHoursUnit = ShowSavedHours ? L.HomeUnitHours : "";
         SavedMinutesUnit = ShowSavedHours ? L.HomeUnitMinShort : L.HomeUnitMinutes;
-        CharsPerMinute = N(HomeReveal.Scale(stats.CharsPerMinute, s));
-        DictationMinutes = N(HomeReveal.Scale(stats.DictationMinutes, s));
+        CharsPerMinute = N(HomeReveal.Scale(stats.CharsPerMinute, statsProgress));
+        DictationMinutes = N(HomeReveal.Scale(stats.DictationMinutes, statsProgress));
         // 用量与连续天数随热力图的计时推进
-        var actT = HomeReveal.Activity(RevealTime);
-        DaysUsed = N(HomeReveal.Scale(stats.DaysUsed, actT));
-        DictationCount = N(HomeReveal.Scale(stats.DictationCount, actT));
-        CurrentStreak = N(HomeReveal.Scale(a.CurrentStreak, actT));
-        LongestStreak = N(HomeReveal.Scale(a.LongestStreak, actT));
+        var activityProgress = HomeReveal.Activity(RevealTime);
+        DaysUsed = N(HomeReveal.Scale(stats.DaysUsed, activityProgress));
+        DictationCount = N(HomeReveal.Scale(stats.DictationCount, activityProgress));
+        CurrentStreak = N(HomeReveal.Scale(a.CurrentStreak, activityProgress));
+        LongestStreak = N(HomeReveal.Scale(a.LongestStreak, activityProgress));
     }
 
     private void RefreshText()

@@ -27,7 +27,7 @@ public sealed partial class PhraseEditorState : ObservableObject
     private string _text;
 
     public int Count => Graphemes.Count(Text.Trim());
-    public bool IsOver => Count > 500;
-    public string CountText => $"{Count} / {500}";
+    public bool IsOver => Count > QuickPhraseStore.MaxLength;
+    public string CountText => $"{Count} / {QuickPhraseStore.MaxLength}";
     public bool CanSave => Count > 0 && !IsOver;
 }

@@ -7,8 +7,6 @@ public sealed partial class OpsHttp
     /// <summary>The paths of the two streaming endpoints, relative to the base.</summary>
     internal EndpointPaths Endpoints { get; } = new();
 
-    internal string ClientVersion => Version.HeaderValue;
-
     /// <summary>The path against the base this request should go to.</summary>
     internal Uri Resolve(string path) => new(Endpoint.PickRequestBase(), path);
 

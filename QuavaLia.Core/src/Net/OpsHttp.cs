@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.WebSockets;
-using System.Security.Cryptography.X509Certificates;
 using QuavaLia.Core.Abstractions;
 using QuavaLia.Core.Diagnostics;
 

@@ -55,7 +55,7 @@ public sealed class OpsRefineClient : IRefineService
             req = _http.PinnedRequest(uri, HttpMethod.Post);
             req.Headers.Add("accept", "text/event-stream");
             req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            req.Content = new StringContent(BuildBody(request, _http.ClientVersion).ToJsonString(),
+            req.Content = new StringContent(BuildBody(request, _http.Version.HeaderValue).ToJsonString(),
                 Encoding.UTF8, "application/json");
             resp = await _http.Streaming.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, linked.Token)
                 .ConfigureAwait(false);
